@@ -1,0 +1,300 @@
+using System;
+using System.Collections.Specialized;
+using System.ComponentModel;
+using System.IO;
+using System.Windows.Forms;
+using AcpImport;
+using Brivelin.CyGUI.Base;
+using Brivelin.CyCore;
+using Brivelin.CyUtil;
+using Microsoft.Win32;
+using Application = Brivelin.CyCore.Application;
+
+namespace Brivelin.PlugIns.AcpLoader
+{
+    /// <summary>
+    /// Lists objects that need replacing. Lets the user open settings or search another product's
+    /// install folders for object folders.
+    /// </summary>
+    public class ReplaceObjectsDialog : CyDialog
+    {
+        #region Fields (8)
+
+        /// <summary>
+        /// Folder appended to or substituted into found install paths, e.g. DestDir "D:\X" gives
+        /// "D:\X\Objekte".
+        /// </summary>
+        private static readonly string objPath = "Objekte";
+        private static readonly string progPath = "Programm";
+
+        private GroupBox grpItems;
+        private GroupBox grpCommon;
+        private Button btnSearchPaths;
+        private Button btnSettings;
+
+        private readonly IContainer _components;
+        private ReplaceableItemsListBox lbObjects;
+
+        #endregion Fields
+
+        #region Constructors (1)
+
+        public ReplaceObjectsDialog()
+            : base(DialogCreateFlags.HelpButton | DialogCreateFlags.OKButton)
+        {
+            InitializeComponent();
+        }
+
+        #endregion
+
+        #region Protected Methods (2)
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && _components != null)
+            {
+                _components.Dispose();
+            }
+            base.Dispose(disposing);
+        }
+
+        /// <summary>
+        /// Re-entrant calls return UpdatingDialogData while a call is in progress. No values move
+        /// in either direction; the call only checks that Data is AcpImportData and reports success
+        /// for the requested direction.
+        /// </summary>
+        protected override UpdateDialogDataResult UpdateDialogData(bool updateDialogData)
+        {
+            if (updatingDialogData)
+            {
+                return UpdateDialogDataResult.UpdatingDialogData;
+            }
+
+            AcpImportData importData = Data as AcpImportData;
+            if (importData == null)
+            {
+                return UpdateDialogDataResult.UnknownDataFailure;
+            }
+
+            updatingDialogData = true;
+            UpdateDialogDataResult result;
+            if (updateDialogData)
+            {
+                result = UpdateDialogDataResult.SuccessReadDataFromInterface;
+            }
+            else
+            {
+                result = UpdateDialogDataResult.SuccessWriteDataToInterface;
+            }
+            updatingDialogData = false;
+
+            return result;
+        }
+
+        #endregion
+
+        private void btnSettings_Click(object sender, EventArgs e)
+        {
+            Application.Settings.ShowDialog(this, DialogCreateFlags.HelpButton | DialogCreateFlags.OKButton,
+                                            DialogShowFlags.FirstTab);
+        }
+
+        /// <summary>
+        /// Probes five registry sources in a fixed order, which is also the order of the confirm
+        /// list. Each candidate passes through AddPath, so only existing folders not yet listed are
+        /// kept.
+        /// </summary>
+        private void btnSearchPaths_Click(object sender, EventArgs e)
+        {
+            StringCollection paths = new StringCollection();
+
+            try
+            {
+                // A missing key at any level yields null and skips only this source.
+                RegistryKey hkeyClasses = Registry.ClassesRoot.OpenSubKey("mb_Software", false);
+                if (hkeyClasses != null)
+                {
+                    RegistryKey hkeyArCon = hkeyClasses.OpenSubKey("ArCon", false);
+                    if (hkeyArCon != null)
+                    {
+                        RegistryKey hkeyDestDir = hkeyArCon.OpenSubKey("DestDir", false);
+                        if (hkeyDestDir != null)
+                        {
+                            // An empty name reads the key's default value.
+                            object oPath = hkeyDestDir.GetValue("");
+                            if (oPath != null)
+                                AddPath(paths, Path.Combine(oPath.ToString(), objPath));
+                        }
+                    }
+                }
+
+                RegistryKey hkeyCurrentUser = Registry.CurrentUser.OpenSubKey("Software", false);
+                if (hkeyCurrentUser != null)
+                {
+                    hkeyClasses = hkeyCurrentUser.OpenSubKey("mb Software AG", false);
+                    if (hkeyClasses != null)
+                    {
+                        RegistryKey hkeyDBEdit = hkeyClasses.OpenSubKey("DBEdit", false);
+                        if (hkeyDBEdit != null)
+                        {
+                            object oPath = hkeyDBEdit.GetValue("Path");
+                            // Replace swaps every occurrence of progPath, e.g. "D:\Programm"
+                            // becomes "D:\Objekte". A path without progPath passes unchanged and
+                            // is added as-is if the folder exists.
+                            if (oPath != null)
+                                AddPath(paths, oPath.ToString().Replace(progPath, objPath));
+                        }
+                    }
+                }
+
+                hkeyCurrentUser = Registry.CurrentUser.OpenSubKey("Software", false);
+                if (hkeyCurrentUser != null)
+                {
+                    hkeyClasses = hkeyCurrentUser.OpenSubKey("mb Software AG", false);
+                    if (hkeyClasses != null)
+                    {
+                        RegistryKey hkeyDBEdit = hkeyClasses.OpenSubKey("O2C Player", false);
+                        if (hkeyDBEdit != null)
+                        {
+                            object oPath = hkeyDBEdit.GetValue("ObjectPath");
+                            if (oPath != null)
+                                AddPath(paths, oPath.ToString());
+                        }
+                    }
+                }
+
+                hkeyCurrentUser = Registry.CurrentUser.OpenSubKey("Software", false);
+                if (hkeyCurrentUser != null)
+                {
+                    hkeyClasses = hkeyCurrentUser.OpenSubKey("planTEK", false);
+                    if (hkeyClasses != null)
+                    {
+                        RegistryKey hkeyDBEdit = hkeyClasses.OpenSubKey("DBEdit", false);
+                        if (hkeyDBEdit != null)
+                        {
+                            object oPath = hkeyDBEdit.GetValue("Path");
+                            if (oPath != null)
+                                AddPath(paths, oPath.ToString().Replace(progPath, objPath));
+                        }
+                    }
+                }
+
+                RegistryKey hkeyLocalMachine = Registry.LocalMachine.OpenSubKey("Software", false);
+                if (hkeyLocalMachine != null)
+                {
+                    hkeyClasses = hkeyLocalMachine.OpenSubKey("planTEK", false);
+                    if (hkeyClasses != null)
+                    {
+                        RegistryKey hkeyInstall = hkeyClasses.OpenSubKey("INSTALLATION", false);
+                        if (hkeyInstall != null)
+                        {
+                            RegistryKey hkeyDBEdit = hkeyInstall.OpenSubKey("planTEKArcon", false);
+                            if (hkeyDBEdit != null)
+                            {
+                                object oPath = hkeyDBEdit.GetValue("ArcDir");
+                                if (oPath != null)
+                                    AddPath(paths, Path.Combine(oPath.ToString(), objPath));
+                            }
+                        }
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                Logging.Log(null, "btnSearchPaths_Click", ex, LoggingType.Debug);
+            }
+
+            // Modal, owned by the MDI window, and shown only when at least one folder was found.
+            if (paths.Count > 0)
+            {
+                ConfirmPathsDialog confirmPaths = new ConfirmPathsDialog();
+                confirmPaths.PathListType = ConfirmPathsDialog.PathListTypeValue.ObjectPath;
+                confirmPaths.PathList = paths;
+                confirmPaths.ShowDialog(Application.MDIWindow);
+            }
+            // Object paths are reloaded and the list redrawn every time, whether or not the
+            // confirm dialog was shown or accepted.
+            AcpImportData importData = Data as AcpImportData;
+            if (importData != null)
+            {
+                importData.UpdateObjectPaths();
+                lbObjects.Refresh();
+            }
+        }
+
+        /// <summary>
+        /// Skips a null collection, folders that do not exist (Directory.Exists is false for null
+        /// or empty), and exact duplicates. StringCollection.Contains is case-sensitive, so "C:\A"
+        /// and "c:\a" would both be kept.
+        /// </summary>
+        private static void AddPath(StringCollection paths, string path)
+        {
+            if (paths == null || Directory.Exists(path) == false)
+                return;
+            if (paths.Contains(path))
+                return;
+            paths.Add(path);
+        }
+
+        private void InitializeComponent()
+        {
+            ComponentResourceManager resources = new ComponentResourceManager(typeof(ReplaceObjectsDialog));
+            grpItems = new GroupBox();
+            lbObjects = new ReplaceableItemsListBox();
+            grpCommon = new GroupBox();
+            btnSearchPaths = new Button();
+            btnSettings = new Button();
+            grpItems.SuspendLayout();
+            grpCommon.SuspendLayout();
+            SuspendLayout();
+            // 
+            // grpItems
+            // 
+            grpItems.Controls.Add(lbObjects);
+            resources.ApplyResources(grpItems, "grpItems");
+            grpItems.Name = "grpItems";
+            grpItems.TabStop = false;
+            // 
+            // lbObjects
+            // 
+            resources.ApplyResources(lbObjects, "lbObjects");
+            lbObjects.DrawMode = DrawMode.OwnerDrawFixed;
+            lbObjects.FormattingEnabled = true;
+            lbObjects.Name = "lbObjects";
+            // 
+            // grpCommon
+            // 
+            grpCommon.Controls.Add(btnSearchPaths);
+            grpCommon.Controls.Add(btnSettings);
+            resources.ApplyResources(grpCommon, "grpCommon");
+            grpCommon.Name = "grpCommon";
+            grpCommon.TabStop = false;
+            // 
+            // btnSearchPaths
+            // 
+            resources.ApplyResources(btnSearchPaths, "btnSearchPaths");
+            btnSearchPaths.Name = "btnSearchPaths";
+            btnSearchPaths.UseVisualStyleBackColor = true;
+            btnSearchPaths.Click += new EventHandler(btnSearchPaths_Click);
+            // 
+            // btnSettings
+            // 
+            resources.ApplyResources(btnSettings, "btnSettings");
+            btnSettings.Name = "btnSettings";
+            btnSettings.UseVisualStyleBackColor = true;
+            btnSettings.Click += new EventHandler(btnSettings_Click);
+            // 
+            // this
+            // 
+            resources.ApplyResources(this, "$this");
+            Controls.Add(grpCommon);
+            Controls.Add(grpItems);
+            Name = "ReplaceObjectsDialog";
+            Controls.SetChildIndex(grpItems, 0);
+            Controls.SetChildIndex(grpCommon, 0);
+            grpItems.ResumeLayout(false);
+            grpCommon.ResumeLayout(false);
+            ResumeLayout(false);
+        }
+    }
+}
