@@ -154,9 +154,10 @@ namespace Brivelin.CyApp
           }
         }
 
-        // Has no effect if the apartment was already set; the STAThread attribute normally makes
-        // it STA already.
-        Thread.CurrentThread.TrySetApartmentState(ApartmentState.STA);
+        // The STAThread attribute normally makes it STA already; Mono refuses the call on the
+        // running thread, so it is made only when the apartment is not STA.
+        if (Thread.CurrentThread.GetApartmentState() != ApartmentState.STA)
+          Thread.CurrentThread.TrySetApartmentState(ApartmentState.STA);
 
         ExceptionHandler exceptionHandler = new ExceptionHandler();
         System.Windows.Forms.Application.ThreadException += new ThreadExceptionEventHandler(
