@@ -414,11 +414,8 @@ namespace Brivelin.CyVisu.Materials
     }
 }
 
-namespace Brivelin.CyVisu
-{
-    /// <summary>How surfaces are drawn.</summary>
-    public enum RenderMode { Shaded, Wireframe }
-}
+// Imported by the parts without a type of it in use.
+namespace Brivelin.CyVisu { internal static class Namespace { } }
 
 namespace Brivelin.CyAEC.Elements
 {

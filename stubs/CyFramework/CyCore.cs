@@ -167,6 +167,15 @@ namespace Brivelin.CyCore
         }
     }
 
+    public static class PathListItem
+    {
+        /// <summary>Whether the path is relative to the search paths: not rooted, or starting with "*".</summary>
+        public static bool IsRelativePath(string path)
+        {
+            return path.StartsWith("*") || !Path.IsPathRooted(path.Replace('\\', '/'));
+        }
+    }
+
     public class PathSettings
     {
         public PathSettings() { TexturePaths = new PathList(); ObjectPaths = new PathList(); }

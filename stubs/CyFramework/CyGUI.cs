@@ -18,6 +18,13 @@ namespace Brivelin.CyGUI.Base
 
     public class CyInitDialogEventArgs : EventArgs { }
 
+    public class CyDialogDefaultsEventArgs : EventArgs
+    {
+        public CyDialogDefaultsEventArgs(object data, bool writing) { Data = data; Writing = writing; }
+        public object Data { get; private set; }
+        public bool Writing { get; private set; }
+    }
+
     public class CyFinishDialogEventArgs : EventArgs
     {
         public CyFinishDialogEventArgs(DialogResult result) { Result = result; }
@@ -206,13 +213,6 @@ namespace Brivelin.CyGUI.Base
 
 namespace Brivelin.CyGUI.Base.Defaults
 {
-    public class CyDialogDefaultsEventArgs : EventArgs
-    {
-        public CyDialogDefaultsEventArgs(object data, bool writing) { Data = data; Writing = writing; }
-        public object Data { get; private set; }
-        public bool Writing { get; private set; }
-    }
-
     public interface ICyDialogDefaultsProvider
     {
         bool ReadDefaults(CyDialogDefaultsEventArgs eventArgs);

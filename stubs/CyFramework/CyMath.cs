@@ -178,7 +178,8 @@ namespace Brivelin.CyMath.Collections
     }
 }
 
-namespace Brivelin.CyMath.Geo1D { }
+// Imported by the parts without a type of it in use.
+namespace Brivelin.CyMath.Geo1D { internal static class Namespace { } }
 
 namespace Brivelin.CyMath.Geo2D
 {

@@ -125,9 +125,13 @@ namespace Brivelin.CyUtil.Attributes
     }
 }
 
-namespace Brivelin.CyUtil.Logic { }
-namespace Brivelin.CyUtil.Logic.Math { }
-namespace Brivelin.CyUtil.Update { }
+// Namespaces the parts import without using a type of them.
+namespace Brivelin.CyUtil.Logic { internal static class Namespace { } }
+namespace Brivelin.CyUtil.Logic.Math { internal static class Namespace { } }
+namespace Brivelin.CyCore.App { internal static class Namespace { } }
+namespace Brivelin.CyCore.Data { internal static class Namespace { } }
+namespace Brivelin.CyCore.Data.Base { internal static class Namespace { } }
+namespace Brivelin.CyCore.Structures { internal static class Namespace { } }
 
 namespace Brivelin.CyUtil.IO
 {

@@ -91,6 +91,7 @@ namespace AcpImport {
 			id_CHUNK_REF2D = 8388608U,
 			id_CHUNK_3DSIC = 8454144U,
 			id_CHUNK_BAFPROJ = 8519680U,
+			TextChunkBase = 327680U,
 			id_CHUNK_ANBASOREF = 268435456U,
 			id_CHUNK_INVALID = 805306367U,
 			id_REC_10000 = 65536U,
@@ -218,7 +219,7 @@ namespace AcpImport {
 					newChunk = new RecordBlock();
 					// On any chunk failure the stream is rewound to where reading began. Chunks
 					// already added stay in rawChunks until the next call clears them.
-					if(!newChunk.fz(reader)) {
+					if(!newChunk.Read2(reader)) {
 						reader.BaseStream.Position = savePos;
 						return false;
 					}

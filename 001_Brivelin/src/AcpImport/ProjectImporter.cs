@@ -331,7 +331,7 @@ namespace AcpImport
 
                     int @if = dx.ReadInt32();
                     if (!IsValidRecordSize(@if, StairRecordSizes))
-                        @if = SeekValidRecordSize(dx, StairRecordSizes);
+                        @if = SeekValidRecordSize(dx, StairRecordSizes, SeekLimit);
                     if (@if < 0 || @if > MaxRecordSize)
                         break;
 
@@ -1521,7 +1521,7 @@ namespace AcpImport
 
             return by + @as.Props.FloorHeightPreset;
         }
-        static void SetupConstruction(Construction @as, double by, double @do, double dx, double dy)
+        void SetupConstruction(Construction @as, double by, double @do, double dx, double dy)
         {
             if (@as == null)
                 return;

@@ -385,7 +385,7 @@ public BinaryReader OpenRead(Encoding encoding)
     return this.cReadStream;
 }
 
-public BinaryReader OpenReadDefault()
+public BinaryReader OpenReader()
 {
     return OpenRead(System.Text.Encoding.Default);
 }

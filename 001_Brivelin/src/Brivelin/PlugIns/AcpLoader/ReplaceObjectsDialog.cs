@@ -59,6 +59,22 @@ namespace Brivelin.PlugIns.AcpLoader
         }
 
         /// <summary>
+        /// Fills the list from the import data's objects before base initialisation.
+        /// </summary>
+        protected override void OnInitDialog(object sender, CyInitDialogEventArgs e)
+        {
+            AcpImportData importData = Data as AcpImportData;
+            if (importData != null)
+            {
+                foreach (ab.ObjectEntry entry in importData.Objects)
+                {
+                    lbObjects.Items.Add(entry);
+                }
+            }
+            base.OnInitDialog(sender, e);
+        }
+
+        /// <summary>
         /// Re-entrant calls return UpdatingDialogData while a call is in progress. No values move
         /// in either direction; the call only checks that Data is AcpImportData and reports success
         /// for the requested direction.
