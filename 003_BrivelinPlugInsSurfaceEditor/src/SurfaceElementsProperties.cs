@@ -252,6 +252,7 @@ namespace Brivelin.PlugIns.SurfaceEditor
 			// The dimensions are copied by component so target and source do not share the Vector3
 			// that Width, Height and Thickness write into.
 			target._dimensions = new Vector3 (source._dimensions.x, source._dimensions.y, source._dimensions.z);
+			target._createSubElements = source._createSubElements;
 			if (target._textureTransforms == null)
 			{
 				target._textureTransforms = new Transform3DList ();

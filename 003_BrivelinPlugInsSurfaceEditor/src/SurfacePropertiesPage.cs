@@ -2,6 +2,7 @@ using System;
 using System.Windows.Forms;
 using Brivelin.CyAEC;
 using Brivelin.CyAEC.Elements;
+using Brivelin.CyAEC.Materials;
 using Brivelin.CyGUI.Base;
 
 namespace Brivelin.PlugIns.SurfaceEditor
@@ -47,7 +48,13 @@ namespace Brivelin.PlugIns.SurfaceEditor
                 string current = properties.Materials.Count > 0 && properties.Materials[0] != null ? properties.Materials[0].Name : string.Empty;
                 if (txtMaterial.Text != current)
                 {
-                    properties.SetMaterial(0, AECManager.MaterialDatabase.CreateMaterial(txtMaterial.Text, false, true));
+                    // An empty name gives no material: the list is left empty, and ReadDefaults of the
+                    // surface properties puts the user's or the database's material back.
+                    AECMaterial material = AECManager.MaterialDatabase.CreateMaterial(txtMaterial.Text, false, true);
+                    if (material != null)
+                        properties.SetMaterial(0, material);
+                    else
+                        properties.Materials.Clear();
                 }
                 if (elements != null)
                 {

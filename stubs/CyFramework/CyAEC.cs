@@ -37,8 +37,8 @@ using Brivelin.CyVisu.Materials;
 namespace Brivelin.CyCore
 {
     /// <summary>
-    /// Properties of an element type and index. Defaults are kept per type and index in a file
-    /// under the user's application data (Brivelin/Defaults).
+    /// Properties of an element type and index. Defaults are kept per type, index and properties
+    /// class in a file under the user's application data (Brivelin/Defaults).
     /// </summary>
     [Serializable]
     public class BaseProperties : CyDialogData, ISerializable
@@ -92,7 +92,7 @@ namespace Brivelin.CyCore
 
         string DefaultsFile
         {
-            get { return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Brivelin", "Defaults", UniqueTypeDescription + ".bin"); }
+            get { return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Brivelin", "Defaults", UniqueTypeDescription + "." + GetType().Name + ".bin"); }
         }
 
         /// <summary>Takes the stored defaults of the type, when there are any.</summary>
@@ -181,7 +181,8 @@ namespace Brivelin.CyCore
         {
             using (Form chooser = new Form { Text = "Defaults", ClientSize = new Size(320, 240), StartPosition = FormStartPosition.CenterParent })
             {
-                ListBox list = new ListBox { Dock = DockStyle.Fill, Name = "listDefaults", DisplayMember = "ObjectName" };
+                ListBox list = new ListBox { Dock = DockStyle.Fill, Name = "listDefaults", FormattingEnabled = true };
+                list.Format += (sender, e) => e.Value = ((BaseProperties)e.ListItem).ObjectName + " (" + e.ListItem.GetType().Name + ")";
                 foreach (BaseProperties properties in AllProperties.Where(p => p is ICyDialogPageProvider))
                     list.Items.Add(properties);
                 list.DoubleClick += delegate
@@ -538,10 +539,13 @@ namespace Brivelin.CyAEC.Elements.Surfaces
 
         protected BaseSurfaceProperties(BaseSurfaceProperties source) : base(source) { Contours = new List<SurfaceContour>(source.Contours); }
 
-        /// <summary>Contours of another type, such as data from before versioning, are left to the caller.</summary>
+        /// <summary>Contours of another type or none, such as data from before versioning, are left to the caller.</summary>
         protected BaseSurfaceProperties(SerializationInfo info, StreamingContext context) : base(info, context)
         {
-            Contours = info.GetValue("Contours", typeof(object)) as List<SurfaceContour> ?? new List<SurfaceContour>();
+            foreach (SerializationEntry entry in info)
+                if (entry.Name == "Contours")
+                    Contours = entry.Value as List<SurfaceContour>;
+            Contours = Contours ?? new List<SurfaceContour>();
         }
 
         public List<SurfaceContour> Contours { get; set; }

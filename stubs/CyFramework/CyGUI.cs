@@ -197,9 +197,13 @@ namespace Brivelin.CyGUI.Base
 
         protected override void OnFinishingDialog(object sender, CyFinishDialogEventArgs e)
         {
+            if (e.Result != DialogResult.OK || !defaults)
+                return;
             ICyDialogDefaultsProvider provider = Data as ICyDialogDefaultsProvider;
-            if (e.Result == DialogResult.OK && defaults && provider != null)
+            if (provider != null)
                 provider.WriteDefaults(new CyDialogDefaultsEventArgs(Data, true));
+            else if (Data is CyCore.BaseProperties properties)
+                properties.WriteDefaults(new CyDialogDefaultsEventArgs(Data, true));
         }
     }
 }
