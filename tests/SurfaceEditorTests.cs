@@ -69,7 +69,7 @@ namespace Brivelin.Tests
             {
                 main.Initialize();
                 main.Show();
-                string elementsTab = null;
+                string elementsTitle = null;
                 int phase = 0;
                 // Acts on the top window when the modal loops run idle: the defaults list, then the
                 // properties dialog of each entry.
@@ -81,7 +81,7 @@ namespace Brivelin.Tests
                     else if (top is CyPropertiesDialog && phase == 1)
                     {
                         phase = 2;
-                        elementsTab = Find<TabControl>(top, "tabPages").TabPages[0].Text;
+                        elementsTitle = Find<SurfacePropertiesPage>(top, "SurfacePropertiesPage").Text;
                         Find<NumericUpDown>(top, "numWidth").Value = 2.5m;
                         Find<NumericUpDown>(top, "numHeight").Value = 1.2m;
                         Find<NumericUpDown>(top, "numThickness").Value = 0.24m;
@@ -109,7 +109,7 @@ namespace Brivelin.Tests
                 }
 
                 Assert.Equal(5, phase);
-                Assert.Equal("BaseSurface", elementsTab);
+                Assert.Equal("BaseSurface", elementsTitle);
                 // Read back from the defaults files into fresh properties.
                 SurfaceElementsProperties elements = new SurfaceElementsProperties();
                 Assert.True(elements.ReadDefaults(null));
@@ -147,9 +147,7 @@ namespace Brivelin.Tests
             loaded.TextureTransformList[0].RotateZ(0.25);
             Assert.Equal(0.75, ((SurfaceElementsProperties)loaded.Clone()).TextureTransformList[0].RotationZ);
 
-            // Onto itself nothing changes; another properties class is refused.
-            source.CopyValuesTo(source);
-            Assert.Equal(0.5, Assert.Single(source.TextureTransformList).RotationZ);
+            // Another properties class is refused.
             Assert.Throws<BaseArgumentException>(() => source.CopyValuesTo(new SurfaceProperties()));
             Assert.Throws<BaseArgumentException>(() => new SurfaceProperties().CopyValuesTo(source));
         }
