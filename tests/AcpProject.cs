@@ -189,7 +189,7 @@ namespace Brivelin.Tests
         /// <summary>Window construction data of the type (3, or 10 with a construction text).</summary>
         public static Rec Construction(int story, float x, float y, int type)
         {
-            Rec c = new Rec().Int(story).Float(x).Float(y).Int(0).Int(0).Chars("", 15).Int(type).Int(0);
+            Rec c = new Rec().Int(story).Float(x).Float(y).Int(0xFEBE).Int(0).Int(0).Int(0).Int(0).Chars("", 15).Int(type).Int(0);
             if (type == 10)
                 c.Int(0).Int(5).Double(126).Double(101).Zeros(16 + 280);
             else

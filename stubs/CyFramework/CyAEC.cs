@@ -403,15 +403,11 @@ namespace Brivelin.CyAEC.Materials
 
 namespace Brivelin.CyVisu.Materials
 {
-    /// <summary>The visual side of a material: its texture image, when the file exists.</summary>
+    /// <summary>The visual side of a material, standing in for the renderer's: it names the texture file.</summary>
     public class VisuMaterial
     {
-        public VisuMaterial(string textureFile)
-        {
-            if (textureFile != null && File.Exists(textureFile))
-                Texture = Image.FromFile(textureFile);
-        }
-        public Image Texture { get; private set; }
+        public VisuMaterial(string textureFile) { TextureFile = textureFile; }
+        public string TextureFile { get; private set; }
     }
 }
 

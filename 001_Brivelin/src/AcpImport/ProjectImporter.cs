@@ -160,7 +160,7 @@ namespace AcpImport
                     long @if = dy.BaseStream.Position;
                     int @in = dy.ReadInt32();
                     int @is = dy.ReadInt32();
-                    if (@if + (@in + @is) > dy.BaseStream.Length)
+                    if (@if + @is > dy.BaseStream.Length)
                     {
                         Logging.Log(this, string.Format("BaseStream exceeded! (-> {0})", MethodBase.GetCurrentMethod().Name), LoggingType.Error);
                         break;
