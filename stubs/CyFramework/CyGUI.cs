@@ -97,8 +97,7 @@ namespace Brivelin.CyGUI.Base
             OnInitDialog(this, new CyInitDialogEventArgs());
             UpdateDialogData(false);
             base.OnLoad(e);
-            if (initiallyFocusedControl != null)
-                ActiveControl = initiallyFocusedControl;
+            ActiveControl = initiallyFocusedControl ?? AcceptButton as Control;
         }
 
         protected override void OnFormClosed(FormClosedEventArgs e)
