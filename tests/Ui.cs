@@ -27,7 +27,10 @@ namespace Brivelin.Tests
         }
     }
 
-    /// <summary>Answers the modal dialogs that open while an action runs, one at a time.</summary>
+    /// <summary>
+    /// Answers the modal dialogs that open while an action runs. An answer of None leaves the dialog
+    /// open: the answer has queued its own work on it (a click that opens another dialog).
+    /// </summary>
     static class Ui
     {
         public static T Answer<T>(Func<T> action, Func<Form, DialogResult> answer)
@@ -40,7 +43,11 @@ namespace Brivelin.Tests
                 {
                     if (form.Modal && form.Visible && seen.Add(form))
                     {
-                        form.DialogResult = answer(form);
+                        DialogResult result = answer(form);
+                        if (result != DialogResult.None)
+                        {
+                            form.DialogResult = result;
+                        }
                     }
                 }
             };
@@ -53,6 +60,18 @@ namespace Brivelin.Tests
             {
                 timer.Dispose();
             }
+        }
+
+        /// <summary>Clicks the button once the answer has returned, then closes the dialog with the result.</summary>
+        public static DialogResult ClickThen(Form form, string button, Action after, DialogResult result)
+        {
+            form.BeginInvoke((MethodInvoker)delegate
+            {
+                Find<Button>(form, button).PerformClick();
+                after();
+                form.DialogResult = result;
+            });
+            return DialogResult.None;
         }
 
         public static T Find<T>(Control parent, string name) where T : Control
