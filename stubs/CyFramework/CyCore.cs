@@ -463,6 +463,8 @@ namespace Brivelin.CyCore
             IOCategories = new Dictionary<AECCategoryType, IFileTypeCategory>();
             foreach (AECCategoryType type in Enum.GetValues(typeof(AECCategoryType)))
                 IOCategories[type] = new FileTypeCategory(type.ToString());
+            // The framework's own specialised placing tool: lights.
+            ToolPlaceObject.SpecializedToolTypes[IOCategories[AECCategoryType.Light]] = typeof(ToolPlaceLight);
         }
 
         /// <summary>The first loader of any file type whose extension ends the given name (case ignored).</summary>
