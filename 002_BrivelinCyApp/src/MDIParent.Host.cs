@@ -305,12 +305,12 @@ namespace Brivelin.CyApp
     }
 
     /// <summary>
-    /// Reads file paths from the viewer pipe until the window closes; each one is handed to
-    /// WndProc as the viewer's NewFile message.
+    /// Reads file paths from the viewer pipe until the window closes the pipe; each one is handed
+    /// to WndProc as the viewer's NewFile message.
     /// </summary>
     private void ReadViewerPipe()
     {
-      while (!IsDisposed)
+      while (true)
       {
         string path;
         try
@@ -322,7 +322,11 @@ namespace Brivelin.CyApp
           Logging.Log(this, "ReadViewerPipe", exception, LoggingType.Error);
           return;
         }
-        if (!string.IsNullOrEmpty(path) && IsHandleCreated && !IsDisposed)
+        if (path == null)
+        {
+          return;
+        }
+        if (path.Length > 0 && IsHandleCreated && !IsDisposed)
         {
           PostViewerMessage(path.Trim());
         }

@@ -164,24 +164,34 @@ namespace Brivelin.CyUtil.IO
     {
         readonly string name;
         NamedPipeServerStream server;
+        volatile bool disposed;
 
         public ManagedPipe(string name) { this.name = name; }
 
         public string Name { get { return name; } }
 
-        /// <summary>Waits for a writer and returns the first line it sends, or null when closed.</summary>
+        /// <summary>Waits for a writer that sends a line and returns that line, or null when closed.</summary>
         public string ReadLine()
         {
-            using (server = new NamedPipeServerStream(name, PipeDirection.In, 1))
+            while (!disposed)
             {
-                server.WaitForConnection();
-                using (StreamReader reader = new StreamReader(server))
-                    return reader.ReadLine();
+                using (server = new NamedPipeServerStream(name, PipeDirection.In, 1))
+                {
+                    server.WaitForConnection();
+                    using (StreamReader reader = new StreamReader(server))
+                    {
+                        string line = reader.ReadLine();
+                        if (line != null)
+                            return line;
+                    }
+                }
             }
+            return null;
         }
 
         public void Dispose()
         {
+            disposed = true;
             // Connecting once wakes a reader blocked in WaitForConnection, so its thread can end.
             try
             {
