@@ -102,7 +102,7 @@ namespace Infragistics.Win.UltraWinStatusBar
 
 namespace Infragistics.Win.UltraWinTabbedMdi
 {
-    /// <summary>Shows the MDI children of its form maximised, one at a time, as tabs would.</summary>
+    /// <summary>Shows the active MDI child of its form filling the MDI area, as a tab would.</summary>
     public class UltraTabbedMdiManager : Component
     {
         Form mdiParent;
@@ -118,8 +118,13 @@ namespace Infragistics.Win.UltraWinTabbedMdi
                 mdiParent.IsMdiContainer = true;
                 mdiParent.MdiChildActivate += delegate
                 {
-                    if (mdiParent.ActiveMdiChild != null)
-                        mdiParent.ActiveMdiChild.WindowState = FormWindowState.Maximized;
+                    Form child = mdiParent.ActiveMdiChild;
+                    if (child != null)
+                    {
+                        // Mono draws a maximised child's frame into the parent: the child fills the area instead.
+                        child.Dock = DockStyle.Fill;
+                        child.BringToFront();
+                    }
                 };
             }
         }
