@@ -351,7 +351,9 @@ namespace Brivelin.CyApp
       base.OnFormClosed(e);
       if (m_pCADPipe != null)
       {
+        // The reader wakes on the closed pipe and ends before the program does.
         m_pCADPipe.Dispose();
+        m_threadReadPipe.Join(1000);
       }
     }
 
