@@ -182,8 +182,8 @@ public class CyAppTests : IDisposable
       Assert.Equal(new[] { "ViewPointCombo-" }, Items(main, "View3D"));
       Assert.Equal(new[] { "FileOpen" }, Items(main, "Standard"));
       Assert.Equal(new[] { "Message", "X", "Y", "Z" }, main.statusBar.Panels.Select(p => p.Key));
-      Assert.Contains("SurfaceEditor", ((ListBox)main.Controls.Find("listBoxPlugIns", true).Single()).Items.Cast<string>());
-      Assert.Contains("SurfaceEditor", main.Controls.Find("textBoxPlugInDesc", true).Single().Text);
+      Assert.Equal(new[] { "ACP import", "SurfaceEditor" }, ((ListBox)main.Controls.Find("listBoxPlugIns", true).Single()).Items.Cast<string>());
+      Assert.StartsWith("ACP import\r\nImports ArCon projects", main.Controls.Find("textBoxPlugInDesc", true).Single().Text);
       Assert.StartsWith("Broken.dll: ", ((ListBox)main.Controls.Find("listBoxPlugInsErrors", true).Single()).Items.Cast<string>().Single());
       return 0;
     });
