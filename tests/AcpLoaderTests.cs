@@ -226,6 +226,7 @@ namespace Brivelin.Tests
             Assert.IsType<AcoSceneNodeLoader>(IOManager.FindLoaderByExtension("stuhl.ACO"));
             PlugInMenuEntry help = (PlugInMenuEntry)ToolWithTag(window).Tag;
             Assert.Equal(plugIn.Name, help.Text);
+            Assert.True(File.Exists(window.GetHelpFilePath("AcpLoader.html")));
             help.Handler(null, help.Text);
 
             Assert.Equal("ACP import", plugIn.Name);

@@ -226,7 +226,7 @@ public class CyAppTests : IDisposable
     DocumentView view = OpenDocument(run);
 
     Assert.True(run.Ui(() =>
-      view.Objects.Items.Cast<ListViewItem>().Single().SubItems.Cast<ListViewItem.ListViewSubItem>().Select(s => s.Text).SequenceEqual(new[] { "BMeshObject", "chair.cyg", "(1, 2, 0)" })
+      view.Objects.Items.Cast<ListViewItem>().Single().SubItems.Cast<ListViewItem.ListViewSubItem>().Select(s => s.Text).SequenceEqual(new[] { "Ground floor", "BMeshObject", "chair.cyg", "(1, 2, 0)" })
       && Items(run.Main, "View3D").SequenceEqual(new[] { "ViewPointCombo" }) && run.Main.Text == "CyApp - [house]"));
   }
 

@@ -819,6 +819,7 @@ namespace Brivelin.CyDocMan
         {
             Document = document;
             Text = document.Title;
+            list.Columns.Add("Story", 80);
             list.Columns.Add("Type", 150);
             list.Columns.Add("Name", 150);
             list.Columns.Add("Position", 200);
@@ -844,12 +845,10 @@ namespace Brivelin.CyDocMan
         {
             list.BeginUpdate();
             list.Items.Clear();
-            list.Groups.Clear();
             foreach (BFoil foil in Document.DocumentGroup.BaseObjectList.OfType<BFoil>())
             {
-                ListViewGroup group = list.Groups.Add(foil.Name, foil.Name);
                 foreach (BaseObject item in foil.OfType<BaseObject>().Where(Document.IsShown))
-                    list.Items.Add(new ListViewItem(new[] { item.GetType().Name, item.Name, item.Position.ToString() }, group) { Tag = item });
+                    list.Items.Add(new ListViewItem(new[] { foil.Name, item.GetType().Name, item.Name, item.Position.ToString() }) { Tag = item });
             }
             list.EndUpdate();
         }
@@ -868,7 +867,7 @@ namespace Brivelin.CyDocMan
                 return;
             BaseObject baseObject = (BaseObject)item.Tag;
             Vector3 p = baseObject.Position;
-            parent.StatusText = item.SubItems[0].Text + " " + item.SubItems[1].Text;
+            parent.StatusText = item.SubItems[1].Text + " " + item.SubItems[2].Text;
             parent.StatusCoord = string.Format("{0:0.00}\t{1:0.00}\t{2:0.00}", p.x, p.y, p.z);
         }
     }
