@@ -37,7 +37,9 @@ namespace Brivelin.CyGUI.Base
         protected CyDialogData() { }
         protected CyDialogData(CyDialogData source) { }
 
+        [System.ComponentModel.Browsable(false)]
         public virtual string DialogTitle { get { return GetType().Name; } }
+        [System.ComponentModel.Browsable(false)]
         public virtual Type DialogType { get { return null; } }
         public abstract void CopyValuesTo(CyDialogData destination);
         public abstract object Clone();
