@@ -286,6 +286,7 @@ namespace Brivelin.Tests
             return p.Add(Rooms, RecordsOf(Room(0, 7, "Wohnen", Poly(house), 1, 2, 3, 4)))
                 .Add(Openings, RecordsOf(Opening(2, Window(0, 3, 0, false, 2, 1)), Opening(2, Construction(0, 10, 4, 3)), Opening(3, Door(0, 5, 8, 2)),
                     Opening(9, new Rec()), Opening(2, Construction(0, 0, 4, 10))))
+                .Add(Groups, new Rec().Zeros(12 + 28 + 13 + 4).Int(1).Int(0).Zeros(16).Int(16).Int(2).Int(1).Int(2).ToArray())
                 .Add(Stairs, RecordsOf(Stair(0, 0, 6.5f, 2.5f, 6.5f, 4.5f), Stair(0, 12, 1, 1, 2, 2)))
                 .Add(Roofs + 0x10, RecordsOf(Roof(1, 300, house, new[] { 2, 2, 1 })))
                 .Add(Dormers + 0x10, RecordsOf(Dormer(1, 2, 4, 1, 6, 1), Dormer(1, 7, 4, 7, 6, 7)))
