@@ -289,7 +289,9 @@ public class CyAppTests : IDisposable
     Start();
     DocumentView view = OpenDocument(run);
     Assert.NotEmpty(CyApplication.PlugIns);
-    run.Ui(() => { run.Main.statusBar.Paint += delegate { throw new InvalidOperationException("painting failed"); }; run.Main.statusBar.Invalidate(); return 0; });
+    // Throws once: the window stays open after the crash and must not throw on later paints.
+    bool thrown = false;
+    run.Ui(() => { run.Main.statusBar.Paint += delegate { if (!thrown) { thrown = true; throw new InvalidOperationException("painting failed"); } }; run.Main.statusBar.Invalidate(); return 0; });
     run.Ended();
 
     string saved = Path.Combine(dir, "house.tdoc.saved.txt");
