@@ -63,12 +63,8 @@ namespace Brivelin.Tests
         [Fact]
         public void DefaultsDialogShowsThePagesOfThePlugInAndWritesTheDefaults()
         {
-            CyApplication.Initialize();
-            CyApplication.CollectPlugIns();
-            using (MDIParent main = new MDIParent())
+            using (MDIParent main = Program.Start())
             {
-                main.Initialize();
-                main.Show();
                 string elementsTitle = null;
                 int phase = 0;
                 // Acts on the top window when the modal loops run idle: the defaults list, then the

@@ -23,6 +23,8 @@ namespace Brivelin.Tests
             MDIParent window = new MDIParent();
             window.Initialize();
             window.Show();
+            // A quit that Application.Exit of an earlier start left in Mono's queue ends here, not in a dialog.
+            System.Windows.Forms.Application.DoEvents();
             return window;
         }
     }
