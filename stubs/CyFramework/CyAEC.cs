@@ -801,14 +801,12 @@ namespace Brivelin.CyAEC.Elements.Openings
     {
         public BaseOpening(Document document, BaseObject host, Transform3D transform, Vector3 normal, BasePropertiesCollList properties) : base(document, properties)
         {
-            Host = host;
             Normal = normal;
             Transformation.RotateZ(transform.RotationZ);
             Transformation.MoveTo(transform.Position);
             WindowRepresentationProps = new WindowRepresentationProperties();
         }
 
-        public BaseObject Host { get; private set; }
         public Vector3 Normal { get; private set; }
         public WindowRepresentationProperties WindowRepresentationProps { get; private set; }
 

@@ -105,7 +105,6 @@ namespace Brivelin.CyAEC.Elements.Roof
         public Poly3 Contour { get; private set; }
         public List<RoofSection> Sections { get; private set; }
         public RoofShapeProperties RoofProps { get { return (RoofShapeProperties)Properties[0]; } }
-        public double Volume { get; private set; }
         public override Vector3 Position { get { return Contour.Points[0]; } }
         public override string Name { get { return string.Format("roof, height {0:0.00}", RoofProps.Height); } }
 
@@ -140,18 +139,8 @@ namespace Brivelin.CyAEC.Elements.Roof
             }
         }
 
-        /// <summary>The volume under the roof: base area times height over three.</summary>
-        public void ConstructSolidGeometryEx(bool surfaces, bool redraw)
-        {
-            Poly2 contour = Contour.ToPoly2();
-            double area = 0;
-            for (int i = 0; i < contour.Points.Count; i++)
-            {
-                Vector2 a = contour.Points[i], b = contour.Points[(i + 1) % contour.Points.Count];
-                area += a.x * b.y - b.x * a.y;
-            }
-            Volume = Math.Abs(area) / 2 * RoofProps.Height / 3;
-        }
+        /// <summary>Stand-in: the solid geometry is the renderer's.</summary>
+        public void ConstructSolidGeometryEx(bool surfaces, bool redraw) { }
 
         /// <summary>The surface that the ray meets first, and where.</summary>
         public static AECRoofSurface PickRoofSurface(List<AECRoofSurface> surfaces, Ray ray, ref Vector3 hit)

@@ -244,17 +244,10 @@ namespace Brivelin.CyCore
                     list.Paths.AddRange(value.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries));
         }
 
-        public void Save(PathList list, string name)
+        static void Save(PathList list, string name)
         {
             using (Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(Key))
                 key.SetValue(name, string.Join(";", list.Paths));
-        }
-
-        /// <summary>Writes both search path lists to the registry.</summary>
-        public void Save()
-        {
-            Save(path.TexturePaths, "TexturePaths");
-            Save(path.ObjectPaths, "ObjectPaths");
         }
     }
 
@@ -638,13 +631,12 @@ namespace Brivelin.CyCore.Tools
 
         public Tool(Document document, BFoil foil, string name, ExclusiveMode mode)
         {
-            Document = document; Foil = foil; Name = name; Mode = mode;
+            Document = document; Foil = foil; Name = name;
         }
 
         public Document Document { get; private set; }
         public BFoil Foil { get; private set; }
         public string Name { get; protected set; }
-        public ExclusiveMode Mode { get; private set; }
     }
 
     public interface IFileBasedTool
@@ -664,7 +656,7 @@ namespace Brivelin.CyCore.Tools
         }
     }
 
-    /// <summary>Places an object on the foil; the object goes in when the tool is finished.</summary>
+    /// <summary>Places an object on the foil.</summary>
     public class ToolPlaceObject : Tool
     {
         public static readonly ToolTypeRegistry SpecializedToolTypes = new ToolTypeRegistry();
@@ -676,12 +668,6 @@ namespace Brivelin.CyCore.Tools
         }
 
         public BaseObject Object { get; protected set; }
-
-        public virtual void Finish()
-        {
-            if (Object != null)
-                Document.Insert(Object, Foil, Document.UndoMode.WithUndo);
-        }
     }
 
     /// <summary>Places a light read from a file.</summary>

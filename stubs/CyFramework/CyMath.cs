@@ -65,7 +65,6 @@ namespace Brivelin.CyMath
         public void Translate(Vector3 offset) { x += offset.x; y += offset.y; z += offset.z; }
         public Vector3 Inverted() { return new Vector3(-x, -y, -z); }
         public double Dot(Vector3 v) { return x * v.x + y * v.y + z * v.z; }
-        public Vector3 Cross(Vector3 v) { return new Vector3(y * v.z - z * v.y, z * v.x - x * v.z, x * v.y - y * v.x); }
         public Vector3 Normalized() { double l = Length; return l > 0 ? this * (1 / l) : new Vector3(this); }
 
         public static Vector3 operator +(Vector3 a, Vector3 b) { return new Vector3(a.x + b.x, a.y + b.y, a.z + b.z); }

@@ -51,10 +51,8 @@ namespace Infragistics.Win.Misc
     }
 }
 
-namespace Infragistics.Win.UltraWinEditors
-{
-    public class UltraTextEditor : TextBox { }
-}
+// Imported by the parts without a type of it in use.
+namespace Infragistics.Win.UltraWinEditors { internal static class Namespace { } }
 
 namespace Infragistics.Win.UltraWinStatusBar
 {
@@ -163,10 +161,8 @@ namespace Infragistics.Win.UltraWinDock
     }
 }
 
-namespace Infragistics.Win.UltraWinDock.DockAreaPanes
-{
-    public enum DockedSide { Left, Right, Top, Bottom }
-}
+// Imported by the parts without a type of it in use.
+namespace Infragistics.Win.UltraWinDock.DockAreaPanes { internal static class Namespace { } }
 
 namespace Infragistics.Win.UltraWinToolbars
 {
