@@ -43,9 +43,9 @@ namespace Brivelin.PlugIns.SurfaceEditor
             }
 
             SurfaceElementsProperties elements = properties as SurfaceElementsProperties;
+            string current = properties.Materials.Count > 0 && properties.Materials[0] != null ? properties.Materials[0].Name : string.Empty;
             if (updateDialogData)
             {
-                string current = properties.Materials.Count > 0 && properties.Materials[0] != null ? properties.Materials[0].Name : string.Empty;
                 if (txtMaterial.Text != current)
                 {
                     // An empty name gives no material: the list is left empty, and ReadDefaults of the
@@ -67,7 +67,7 @@ namespace Brivelin.PlugIns.SurfaceEditor
                 return UpdateDialogDataResult.SuccessReadDataFromInterface;
             }
 
-            txtMaterial.Text = properties.Materials.Count > 0 && properties.Materials[0] != null ? properties.Materials[0].Name : string.Empty;
+            txtMaterial.Text = current;
             foreach (Control control in new Control[] { lblWidth, numWidth, lblHeight, numHeight, lblThickness, numThickness, lblRabbet, numRabbet, chkCreateSubElements })
             {
                 control.Visible = elements != null;
