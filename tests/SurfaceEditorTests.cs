@@ -118,9 +118,9 @@ namespace Brivelin.Tests
         }
 
         [Fact]
-        public void CopyCloneAndSerialisationKeepDimensionsFlagAndTextureTransform()
+        public void CopyCloneAndSerialisationKeepDimensionsRabbetFlagAndTextureTransform()
         {
-            SurfaceElementsProperties source = new SurfaceElementsProperties { Width = 3, Height = 2, Thickness = 0.3, CreateSubElements = true };
+            SurfaceElementsProperties source = new SurfaceElementsProperties { Width = 3, Height = 2, Thickness = 0.3, Rabbet = 0.05, CreateSubElements = true };
             source.TextureTransformList[0].RotateZ(0.5);
             source.TextureTransformList[0].MoveTo(new Vector3(1, 2, 0));
 
@@ -130,6 +130,7 @@ namespace Brivelin.Tests
             foreach (SurfaceElementsProperties p in new[] { (SurfaceElementsProperties)source.Clone(), copied, loaded })
             {
                 Assert.Equal(new[] { 3, 2, 0.3 }, new[] { p.Width, p.Height, p.Thickness });
+                Assert.Equal(0.05, p.Rabbet);
                 Assert.True(p.CreateSubElements);
                 Transform3D transform = Assert.Single(p.TextureTransformList);
                 Assert.NotSame(source.TextureTransformList[0], transform);

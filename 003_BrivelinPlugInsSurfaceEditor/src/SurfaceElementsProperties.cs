@@ -66,6 +66,10 @@ namespace Brivelin.PlugIns.SurfaceEditor
             _dimensions = (Vector3) info.GetValue("Dimensions", typeof (Vector3));
             _createSubElements = (bool) info.GetValue("CreateSubElements", typeof (bool));
             _texTransform = (Transform3D) info.GetValue("TexTransform", typeof (Transform3D));
+            // Data saved before the rabbet was written has no "Rabbet" entry and keeps 0.
+            foreach (SerializationEntry entry in info)
+                if (entry.Name == "Rabbet")
+                    _rabbet = (double) entry.Value;
             // The deserializing constructor skips the field initialiser's list setup only in the
             // sense that the list starts empty, so the loaded transform is appended here to keep
             // it as the single entry of TextureTransformList.
@@ -253,6 +257,7 @@ namespace Brivelin.PlugIns.SurfaceEditor
 			// that Width, Height and Thickness write into.
 			target._dimensions = new Vector3 (source._dimensions.x, source._dimensions.y, source._dimensions.z);
 			target._createSubElements = source._createSubElements;
+			target._rabbet = source._rabbet;
 			if (target._textureTransforms == null)
 			{
 				target._textureTransforms = new Transform3DList ();
@@ -278,6 +283,7 @@ namespace Brivelin.PlugIns.SurfaceEditor
             info.AddValue("Dimensions", _dimensions);
             info.AddValue("TexTransform", _texTransform);
             info.AddValue("CreateSubElements", _createSubElements);
+            info.AddValue("Rabbet", _rabbet);
         }
     }
 
