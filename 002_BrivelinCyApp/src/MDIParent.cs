@@ -484,10 +484,12 @@ namespace Brivelin.CyApp
     /// <param name="m"></param>
     protected override void WndProc(ref Message m)
     {
+      // Messages handled while the close message runs (a save dialog's, say) keep the flag set.
+      bool wasQuitting = m_bQuitting;
       try
       {
         // Indicate whether application is closing on Close message.
-        m_bQuitting = (m.Msg == Win32Constants.WM_CLOSE);
+        m_bQuitting = wasQuitting || (m.Msg == Win32Constants.WM_CLOSE);
 
         base.WndProc(ref m);
 
@@ -606,8 +608,8 @@ namespace Brivelin.CyApp
       finally
       {
         // Runs even when base.WndProc or the viewer handling throws, so the closing flag never
-        // stays set past the current message.
-        m_bQuitting = false;
+        // stays set past the close message.
+        m_bQuitting = wasQuitting;
       }
     }
 
