@@ -196,6 +196,9 @@ namespace Brivelin.Tests
         {
             Application.Settings.Path.TexturePaths.AddPath(Path.Combine(folder, "textures"));
             SetProductKey("O2C Player", "ObjectPath", Path.Combine(folder, "objects"));
+            // Only the program folder's own segment is swapped, not the "Programme" above it.
+            Directory.CreateDirectory(Path.Combine(folder, "Programme", "Objekte"));
+            SetProductKey("DBEdit", "Path", Path.Combine(folder, "Programme", "Programm"));
             string file = Write("haus.acp", AcpProject.Sample());
             string[] before = null, after = null;
             int dialogs = 0;
@@ -212,7 +215,7 @@ namespace Brivelin.Tests
 
             Assert.Equal(new[] { "stuhl.aco  (missing)" }, before);
             Assert.Equal(new[] { "stuhl.aco" }, after);
-            Assert.Equal(new[] { Path.Combine(folder, "objects") }, Application.Settings.Path.ObjectPaths.Paths);
+            Assert.Equal(new[] { Path.Combine(folder, "Programme", "Objekte"), Path.Combine(folder, "objects") }, Application.Settings.Path.ObjectPaths.Paths);
             Assert.Equal(3, dialogs);
             Assert.Null(document);
             Assert.Empty(Application.DocManager.Documents);
@@ -287,6 +290,10 @@ namespace Brivelin.Tests
             ProjectImporter importer = Read(file, true);
             Assert.Equal(new byte[] { 4 }, importer.GetBlock(0x20).ChunkData);
             Assert.Null(importer.GetBlock(0x30));
+            // A container holds no data of its own, and neither does its copy.
+            RecordBlock copy = (RecordBlock)importer.GetBlock(AcpProject.Container).Clone();
+            Assert.Equal(AcpProject.Container, copy.ChunkId);
+            Assert.Null(copy.ChunkData);
 
             byte[] other = (byte[])file.Clone();
             other[3] = (byte)'X';

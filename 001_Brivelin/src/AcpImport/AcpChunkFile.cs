@@ -387,11 +387,10 @@ namespace AcpImport {
 
 				// Read the raster image if available.
 				if(rasterLen > 0) {
-					// The final true makes the buffer publicly visible. The stream is closed right
-					// after Bitmap construction.
+					// The final true makes the buffer publicly visible. The bitmap reads from the
+					// stream as long as it lives, so the stream is closed only with a converted copy.
 					MemoryStream stream = new MemoryStream(reader.ReadBytes((int)rasterLen), 0, (int)rasterLen, false, true);
 					rasterImage = new Bitmap(stream);
-					stream.Close();
 
 					// Indexed 8-bit images are redrawn as 24bpp. If conversion fails, the original
 					// indexed bitmap is kept.
@@ -399,6 +398,7 @@ namespace AcpImport {
 						Bitmap convertedImage = ConvertTo24bpp(rasterImage);
 						if(convertedImage != null) {
 							rasterImage.Dispose();
+							stream.Close();
 							rasterImage = convertedImage;
 						}
 					}
@@ -407,18 +407,20 @@ namespace AcpImport {
 				if(iconLen > 0) {
 					MemoryStream stream = new MemoryStream(reader.ReadBytes((int)iconLen), 0, (int)iconLen, false, true);
 					iconImage = new Bitmap(stream);
-					stream.Close();
 
 					if(iconImage.PixelFormat == System.Drawing.Imaging.PixelFormat.Format8bppIndexed) {
 						Bitmap convertedImage = ConvertTo24bpp(iconImage);
 						if(convertedImage != null) {
 							iconImage.Dispose();
+							stream.Close();
 							iconImage = convertedImage;
 						}
 					}
 				}
 			} catch(Exception ex) {
 				Logging.Log(null, "ReadPreviewInfo", ex, LoggingType.Error);
+				if(rasterImage != null)
+					rasterImage.Dispose();
 				return null;
 			}
 
@@ -582,6 +584,7 @@ namespace AcpImport {
 					break;
 				}
 			}
+			installedFonts.Dispose();
 			tmpTextData.Color = AcpChunkFile.ReadColorArgb(sr);
 
 			// Only codes 1 to 3 give quarter turns in radians, from pi/2 up to 3pi/2. Any other

@@ -172,6 +172,10 @@ namespace AcpImport
             warnings.Clear();
 
             string name = System.IO.Path.GetFileNameWithoutExtension(fileName);
+            if (context != null)
+            {
+                context.Dispose();
+            }
             context = new ab.ImportContext(name);
             context.Initialize(importer, fileName, name);
             

@@ -856,6 +856,7 @@ namespace AcpImport
             catch (Exception id)
             {
                 Logging.Log(this, id);
+                return false;
             }
             finally
             {
@@ -1299,6 +1300,7 @@ namespace AcpImport
                             File.WriteAllLines(vc, vb);
 
                             Construction vd = uz.Load(vc);
+                            File.Delete(vc);
                             if (vd != null)
                                 ue.Construction.CopyValuesFrom(vd);
                         }

@@ -159,7 +159,12 @@ protected virtual void Dispose(bool disposing)
 
 public virtual Object Clone()
 {
-    // Copies only the ID and data. CRC, offset and children are not carried over.
+    // Copies only the ID and data. CRC, offset and children are not carried over; a chunk
+    // without data gives a copy without data.
+    if (this.cChunkData == null)
+    {
+        return new RecordBlock(this.cChunkID);
+    }
     return new RecordBlock(this.cChunkID, this.cChunkData);
 }
 

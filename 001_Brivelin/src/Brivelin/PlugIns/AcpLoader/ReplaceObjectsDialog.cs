@@ -2,6 +2,7 @@ using System;
 using System.Collections.Specialized;
 using System.ComponentModel;
 using System.IO;
+using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using AcpImport;
 using Brivelin.CyGUI.Base;
@@ -154,11 +155,11 @@ namespace Brivelin.PlugIns.AcpLoader
                         if (hkeyDBEdit != null)
                         {
                             object oPath = hkeyDBEdit.GetValue("Path");
-                            // Replace swaps every occurrence of progPath, e.g. "D:\Programm"
-                            // becomes "D:\Objekte". A path without progPath passes unchanged and
-                            // is added as-is if the folder exists.
+                            // Each path segment named progPath is swapped, e.g. "D:\Programm"
+                            // becomes "D:\Objekte" while "C:\Programme" stays. A path without
+                            // progPath passes unchanged and is added as-is if the folder exists.
                             if (oPath != null)
-                                AddPath(paths, oPath.ToString().Replace(progPath, objPath));
+                                AddPath(paths, Regex.Replace(oPath.ToString(), @"(?<=^|[\\/])" + progPath + @"(?=[\\/]|$)", objPath));
                         }
                     }
                 }
@@ -190,7 +191,7 @@ namespace Brivelin.PlugIns.AcpLoader
                         {
                             object oPath = hkeyDBEdit.GetValue("Path");
                             if (oPath != null)
-                                AddPath(paths, oPath.ToString().Replace(progPath, objPath));
+                                AddPath(paths, Regex.Replace(oPath.ToString(), @"(?<=^|[\\/])" + progPath + @"(?=[\\/]|$)", objPath));
                         }
                     }
                 }
@@ -227,6 +228,7 @@ namespace Brivelin.PlugIns.AcpLoader
                 confirmPaths.PathListType = ConfirmPathsDialog.PathListTypeValue.ObjectPath;
                 confirmPaths.PathList = paths;
                 confirmPaths.ShowDialog(Application.MDIWindow);
+                confirmPaths.Dispose();
             }
             // Object paths are reloaded and the list redrawn every time, whether or not the
             // confirm dialog was shown or accepted.

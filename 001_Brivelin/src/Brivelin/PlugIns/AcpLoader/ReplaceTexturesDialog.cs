@@ -2,6 +2,7 @@ using System;
 using System.Collections.Specialized;
 using System.ComponentModel;
 using System.IO;
+using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using AcpImport;
 using App.Tree;
@@ -155,11 +156,11 @@ namespace Brivelin.PlugIns.AcpLoader
                         if (hkeyDBEdit != null)
                         {
                             object oPath = hkeyDBEdit.GetValue("Path");
-                            // Replace swaps every occurrence of progPath, e.g. "D:\Programm"
-                            // becomes "D:\Texturen". A path without progPath stays unchanged and
-                            // is added as-is if that folder exists.
+                            // Each path segment named progPath is swapped, e.g. "D:\Programm"
+                            // becomes "D:\Texturen" while "C:\Programme" stays. A path without
+                            // progPath stays unchanged and is added as-is if that folder exists.
                             if (oPath != null)
-                                AddPath(paths, oPath.ToString().Replace(progPath, texPath));
+                                AddPath(paths, Regex.Replace(oPath.ToString(), @"(?<=^|[\\/])" + progPath + @"(?=[\\/]|$)", texPath));
                         }
                     }
                 }
@@ -192,7 +193,7 @@ namespace Brivelin.PlugIns.AcpLoader
                         {
                             object oPath = hkeyDBEdit.GetValue("Path");
                             if (oPath != null)
-                                AddPath(paths, oPath.ToString().Replace(progPath, texPath));
+                                AddPath(paths, Regex.Replace(oPath.ToString(), @"(?<=^|[\\/])" + progPath + @"(?=[\\/]|$)", texPath));
                         }
                     }
                 }
@@ -229,6 +230,7 @@ namespace Brivelin.PlugIns.AcpLoader
                 confirmPaths.PathListType = ConfirmPathsDialog.PathListTypeValue.TexturePath;
                 confirmPaths.PathList = paths;
                 confirmPaths.ShowDialog(Application.MDIWindow);
+                confirmPaths.Dispose();
             }
             // Texture paths are reloaded and the list redrawn in every case, whether or not the
             // confirm dialog appeared or was accepted.
