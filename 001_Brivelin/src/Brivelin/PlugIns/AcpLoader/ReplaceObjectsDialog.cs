@@ -19,7 +19,7 @@ namespace Brivelin.PlugIns.AcpLoader
     /// </summary>
     public class ReplaceObjectsDialog : CyDialog
     {
-        #region Fields (8)
+        #region Fields (9)
 
         /// <summary>
         /// Folder appended to or substituted into found install paths, e.g. DestDir "D:\X" gives
@@ -27,6 +27,10 @@ namespace Brivelin.PlugIns.AcpLoader
         /// </summary>
         private static readonly string objPath = "Objekte";
         private static readonly string progPath = "Programm";
+        /// <summary>
+        /// progPath as a whole path segment: "Programm" in "D:\Programm", not in "C:\Programme".
+        /// </summary>
+        private static readonly Regex progSegment = new Regex(@"(?<=^|[\\/])" + progPath + @"(?=[\\/]|$)");
 
         private GroupBox grpItems;
         private GroupBox grpCommon;
@@ -159,7 +163,7 @@ namespace Brivelin.PlugIns.AcpLoader
                             // becomes "D:\Objekte" while "C:\Programme" stays. A path without
                             // progPath passes unchanged and is added as-is if the folder exists.
                             if (oPath != null)
-                                AddPath(paths, Regex.Replace(oPath.ToString(), @"(?<=^|[\\/])" + progPath + @"(?=[\\/]|$)", objPath));
+                                AddPath(paths, progSegment.Replace(oPath.ToString(), objPath));
                         }
                     }
                 }
@@ -191,7 +195,7 @@ namespace Brivelin.PlugIns.AcpLoader
                         {
                             object oPath = hkeyDBEdit.GetValue("Path");
                             if (oPath != null)
-                                AddPath(paths, Regex.Replace(oPath.ToString(), @"(?<=^|[\\/])" + progPath + @"(?=[\\/]|$)", objPath));
+                                AddPath(paths, progSegment.Replace(oPath.ToString(), objPath));
                         }
                     }
                 }

@@ -20,9 +20,13 @@ namespace Brivelin.PlugIns.AcpLoader
     /// </summary>
     public class ReplaceTexturesDialog : CyDialog
     {
-        #region Fields (8)
+        #region Fields (9)
 
         private static readonly string progPath = "Programm";
+        /// <summary>
+        /// progPath as a whole path segment: "Programm" in "D:\Programm", not in "C:\Programme".
+        /// </summary>
+        private static readonly Regex progSegment = new Regex(@"(?<=^|[\\/])" + progPath + @"(?=[\\/]|$)");
         /// <summary>
         /// Folder appended to or substituted into found install paths, e.g. DestDir "D:\X" gives
         /// "D:\X\Texturen".
@@ -160,7 +164,7 @@ namespace Brivelin.PlugIns.AcpLoader
                             // becomes "D:\Texturen" while "C:\Programme" stays. A path without
                             // progPath stays unchanged and is added as-is if that folder exists.
                             if (oPath != null)
-                                AddPath(paths, Regex.Replace(oPath.ToString(), @"(?<=^|[\\/])" + progPath + @"(?=[\\/]|$)", texPath));
+                                AddPath(paths, progSegment.Replace(oPath.ToString(), texPath));
                         }
                     }
                 }
@@ -193,7 +197,7 @@ namespace Brivelin.PlugIns.AcpLoader
                         {
                             object oPath = hkeyDBEdit.GetValue("Path");
                             if (oPath != null)
-                                AddPath(paths, Regex.Replace(oPath.ToString(), @"(?<=^|[\\/])" + progPath + @"(?=[\\/]|$)", texPath));
+                                AddPath(paths, progSegment.Replace(oPath.ToString(), texPath));
                         }
                     }
                 }
