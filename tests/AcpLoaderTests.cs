@@ -121,7 +121,7 @@ namespace Brivelin.Tests
                     name = Ui.Find<Label>(dialog, "lblNameValue").Text + " " + Ui.Find<Label>(dialog, "lblFilePath").Text;
                     preview = new[] { ((System.Drawing.Bitmap)Ui.Find<PictureBox>(dialog, "pic2DPreview").Image).GetPixel(1, 1).ToArgb(),
                         ((System.Drawing.Bitmap)Ui.Find<PictureBox>(dialog, "pic3DPreview").Image).GetPixel(1, 1).ToArgb() };
-                    TreeNodeCollection tree = Ui.Find<App.Tree.ac>(dialog, "acpInfoTree").Nodes[0].Nodes;
+                    TreeNodeCollection tree = Ui.Find<App.Tree.ProjectInfoTree>(dialog, "acpInfoTree").Nodes[0].Nodes;
                     stories = tree.Cast<TreeNode>().Select(n => n.Text).ToArray();
                     tree[0].Checked = false;
                 }

@@ -32,7 +32,7 @@ private Brivelin.CyGUI.Controls.PathLabel lblFilePath;
 private System.Windows.Forms.PictureBox pic3DPreview;
 private System.Windows.Forms.PictureBox pic2DPreview;
 private System.Windows.Forms.Button btnSettings;
-private global::App.Tree.ac acpInfoTree;
+private global::App.Tree.ProjectInfoTree acpInfoTree;
 private System.Windows.Forms.Button btnExtendedData;
 private System.ComponentModel.IContainer components;
 
@@ -81,7 +81,7 @@ private void InitializeComponent()
     this.lblFile = new System.Windows.Forms.Label();
     this.lblFilePath = new Brivelin.CyGUI.Controls.PathLabel();
     this.btnExtendedData = new System.Windows.Forms.Button();
-    this.acpInfoTree = new global::App.Tree.ac();
+    this.acpInfoTree = new global::App.Tree.ProjectInfoTree();
     this.grpProjectInfo.SuspendLayout();
     this.grpPreview.SuspendLayout();
     ((System.ComponentModel.ISupportInitialize)(this.pic3DPreview)).BeginInit();

@@ -8,7 +8,7 @@ namespace App.Tree
     /// IsVisible des Elements und meldet ProjectInfoChanged; der Haken des Projekts gilt fuer alle
     /// Geschosse.
     /// </summary>
-    internal class ac : TreeView
+    internal class ProjectInfoTree : TreeView
     {
         private bool filling;
 
