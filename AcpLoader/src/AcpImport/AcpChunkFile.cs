@@ -213,13 +213,13 @@ namespace AcpImport {
 				RecordBlock newChunk;
 				// cntChunks comes from the header, so each chunk read first checks for the stream
 				// end. A truncated file then fails instead of reading garbage.
-				for(int chunkId = 0; chunkId < (long)this.header.cntChunks; ++chunkId) {
+				for(int chunkId = 0; chunkId < this.header.cntChunks; ++chunkId) {
 					if(reader.BaseStream.Position >= reader.BaseStream.Length)
 						throw new EndOfStreamException();
 					newChunk = new RecordBlock();
 					// On any chunk failure the stream is rewound to where reading began. Chunks
 					// already added stay in rawChunks until the next call clears them.
-					if(!newChunk.Read2(reader)) {
+					if(!newChunk.Read(reader)) {
 						reader.BaseStream.Position = savePos;
 						return false;
 					}
@@ -466,7 +466,7 @@ namespace AcpImport {
 
 
 		#region Stream ReadFunctions
-		internal static bool ReadBool(BinaryReader sr) { return (sr.ReadInt32() != (int)0); }
+		internal static bool ReadBool(BinaryReader sr) { return (sr.ReadInt32() != 0); }
 
 		internal static string ReadString(BinaryReader sr, int length) {
 			// Return a string containing all characters.

@@ -254,13 +254,13 @@ public uint Crc
     }
 }
 
-public bool Read2(BinaryReader br)
+public bool Read(BinaryReader br)
 {
     // Each top-level read starts with no open containers.
-    return Read2(br, new HashSet<long>());
+    return Read(br, new HashSet<long>());
 }
 
-private bool Read2(BinaryReader br, HashSet<long> openContainers)
+private bool Read(BinaryReader br, HashSet<long> openContainers)
 {
     if (br == null || br.BaseStream == null)
     {
@@ -328,7 +328,7 @@ private bool Read2(BinaryReader br, HashSet<long> openContainers)
                 {
                     RecordBlock chunk = new RecordBlock();
 
-                    if (!chunk.Read2(br, openContainers))
+                    if (!chunk.Read(br, openContainers))
                     {
                         br.BaseStream.Position = savepos;
                         return false;
