@@ -410,13 +410,13 @@ namespace AcpImport
                 return;
             }
 
-            AcpImportData dd = destination as AcpImportData;
-            if (dd == null)
+            AcpImportData target = destination as AcpImportData;
+            if (target == null)
             {
                 throw new BaseArgumentException("Parameter has not type 'AcpImportData'.", "destination");
             }
 
-            CopyTo(dd);
+            CopyTo(target);
         }
         #endregion
 
@@ -433,13 +433,13 @@ namespace AcpImport
         /// </summary>
         internal Brivelin.CyCore.BFoil GetStoryFoil(int index)
         {
-            Brivelin.CyAEC.Model.BStory bs = GetStory(index);
-            if (bs == null)
+            Brivelin.CyAEC.Model.BStory story = GetStory(index);
+            if (story == null)
             {
                 return null;
             }
 
-            return bs.CurrentFoil;
+            return story.CurrentFoil;
         }
         #endregion
 

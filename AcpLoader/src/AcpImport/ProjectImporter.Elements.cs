@@ -146,12 +146,12 @@ namespace AcpImport
         /// Vector2 start, Vector2 end, float thickness, float height, zeros up to the size; then the
         /// materials of side 1 and side 2 as an int list.
         /// </summary>
-        internal bool ImportWalls(Document document, int story)
+        internal bool ImportWalls(Document document, int storyIndex)
         {
             if (document == null || context == null)
                 return false;
 
-            RecordBlock block = GetBlock(WallChunkBase + (uint)(story * 0x10));
+            RecordBlock block = GetBlock(WallChunkBase + (uint)(storyIndex * 0x10));
             if (block == null)
                 return true;
 
@@ -176,7 +176,7 @@ namespace AcpImport
                     }
 
                     reader.ReadInt32();
-                    BStory bs = context.GetStory(reader.ReadInt32());
+                    BStory story = context.GetStory(reader.ReadInt32());
                     int id = reader.ReadInt32();
                     Vector2 a = ReadVector2(reader);
                     Vector2 b = ReadVector2(reader);
@@ -184,7 +184,7 @@ namespace AcpImport
                     double height = Util.Round(reader.ReadSingle());
                     reader.BaseStream.Position = start + size;
                     List<int> materials = ReadIntList(reader);
-                    if (bs == null)
+                    if (story == null)
                         continue;
 
                     BaseWallProperties properties = new BaseWallProperties(typeof(BaseWall), 0, false);
@@ -192,11 +192,11 @@ namespace AcpImport
                     properties.Thickness = thickness;
                     properties.Height = height;
 
-                    double z = bs.CurrentFoil.WorkingPlane.PlanePoint.z;
+                    double z = story.CurrentFoil.WorkingPlane.PlanePoint.z;
                     BaseWall wall = new BaseWall(document, new Vector3(a, z) + Offset, new Vector3(b, z) + Offset, properties);
                     AddMaterialTags(wall, materials);
                     walls[id] = wall;
-                    document.Insert(wall, bs.CurrentFoil, Document.UndoMode.WithoutUndo);
+                    document.Insert(wall, story.CurrentFoil, Document.UndoMode.WithoutUndo);
                 }
             }
             finally
@@ -210,12 +210,12 @@ namespace AcpImport
         /// Room records: int size (48), int reserved, int story, int room id, 32 chars name; then the
         /// floor outline (ReadPoly) and the ids of the walls around the room as an int list.
         /// </summary>
-        internal bool ImportRooms(Document document, int story)
+        internal bool ImportRooms(Document document, int storyIndex)
         {
             if (document == null || context == null)
                 return false;
 
-            RecordBlock block = GetBlock(RoomChunkBase + (uint)(story * 0x10));
+            RecordBlock block = GetBlock(RoomChunkBase + (uint)(storyIndex * 0x10));
             if (block == null)
                 return true;
 
@@ -281,12 +281,12 @@ namespace AcpImport
         /// Ceiling records: int size (20), int reserved, int story, float level of the underside above
         /// the story, float thickness; then the outline (ReadPoly) and the materials as an int list.
         /// </summary>
-        internal bool ImportCeilings(Document document, int story)
+        internal bool ImportCeilings(Document document, int storyIndex)
         {
             if (document == null || context == null)
                 return false;
 
-            RecordBlock block = GetBlock(CeilingChunkBase + (uint)(story * 0x10));
+            RecordBlock block = GetBlock(CeilingChunkBase + (uint)(storyIndex * 0x10));
             if (block == null)
                 return true;
 
@@ -338,16 +338,16 @@ namespace AcpImport
         /// materials), int story, Vector2 position; then the window as CreateWindow reads it and its
         /// materials as an int list. Without a story given, the record's story is taken.
         /// </summary>
-        void ImportWindow(Document document, BStory story, BinaryReader reader)
+        void ImportWindow(Document document, BStory givenStory, BinaryReader reader)
         {
             long start = reader.BaseStream.Position;
             int length = reader.ReadInt32();
             int storyIndex = reader.ReadInt32();
             Vector2 position = ReadVector2(reader);
-            BStory bs = story ?? context.GetStory(storyIndex);
-            if (bs != null)
+            BStory story = givenStory ?? context.GetStory(storyIndex);
+            if (story != null)
             {
-                BaseOpening opening = CreateWindow(document, reader, bs, new Vector3(position, bs.CurrentFoil.WorkingPlane.PlanePoint.z) + Offset);
+                BaseOpening opening = CreateWindow(document, reader, story, new Vector3(position, story.CurrentFoil.WorkingPlane.PlanePoint.z) + Offset);
                 if (opening != null)
                     AddOpeningTags(opening, ReadIntList(reader));
             }
@@ -364,7 +364,7 @@ namespace AcpImport
         {
             long start = reader.BaseStream.Position;
             int length = reader.ReadInt32();
-            BStory bs = context.GetStory(reader.ReadInt32());
+            BStory story = context.GetStory(reader.ReadInt32());
             Vector2 position = ReadVector2(reader);
             double width = Util.Round(reader.ReadSingle());
             double height = Util.Round(reader.ReadSingle());
@@ -375,11 +375,11 @@ namespace AcpImport
             BasePropertiesCollList properties = Brivelin.CyCore.Application.BaseProps.FindBasePropertiesList(typeof(BaseDoor), 0);
             BaseDoorProperties door = properties.GetTypedObject(typeof(BaseDoorProperties)) as BaseDoorProperties;
             BEnvironment environment = AECManager.GetEnvironment(document);
-            if (bs == null || door == null)
+            if (story == null || door == null)
                 return;
 
-            Vector3 point = new Vector3(position, bs.CurrentFoil.WorkingPlane.PlanePoint.z) + Offset;
-            BaseWall wall = environment.GetObjectAtPos(ObjectSearchScope.StoryAndViews, bs.CurrentFoil, typeof(BaseWall), new Vector2(point)) as BaseWall;
+            Vector3 point = new Vector3(position, story.CurrentFoil.WorkingPlane.PlanePoint.z) + Offset;
+            BaseWall wall = environment.GetObjectAtPos(ObjectSearchScope.StoryAndViews, story.CurrentFoil, typeof(BaseWall), new Vector2(point)) as BaseWall;
             if (wall == null)
                 return;
 
@@ -398,14 +398,14 @@ namespace AcpImport
             element.Tag = new ObjectTagList(tag);
             wall.AddChildElement(element, false);
             AddOpeningTags(element, materials);
-            document.Insert(element, bs.CurrentFoil, Document.UndoMode.WithoutUndo);
+            document.Insert(element, story.CurrentFoil, Document.UndoMode.WithoutUndo);
         }
 
         /// <summary>
         /// Opening group records: int size (from this int to the record's end), int count, then the
         /// ids of the group's openings, which are added to the list when one is given.
         /// </summary>
-        void ReadOpeningGroup(BinaryReader reader, int story, List<int> openings)
+        void ReadOpeningGroup(BinaryReader reader, int storyIndex, List<int> openings)
         {
             long start = reader.BaseStream.Position;
             int size = reader.ReadInt32();
@@ -529,15 +529,15 @@ namespace AcpImport
         /// Places the story's objects as mesh objects by their matrices, above the story's level; an
         /// object whose file wasn't loaded becomes a warning.
         /// </summary>
-        internal bool ImportObjects(Document document, int story)
+        internal bool ImportObjects(Document document, int storyIndex)
         {
-            BStory bs = context.GetStory(story);
-            if (bs == null)
+            BStory story = context.GetStory(storyIndex);
+            if (story == null)
                 return true;
 
             foreach (SceneNodeEntry placement in context.SceneNodes)
             {
-                if (placement.Story != story)
+                if (placement.Story != storyIndex)
                     continue;
 
                 ObjectEntry entry = context.Objects.Find(o => string.Equals(o.Name, placement.ObjectName, StringComparison.OrdinalIgnoreCase));
@@ -549,10 +549,10 @@ namespace AcpImport
 
                 Matrix4 matrix = new Matrix4();
                 matrix.PostConcat(placement.Matrix);
-                matrix.PostTranslate(new Vector3(0, 0, bs.CurrentFoil.WorkingPlane.PlanePoint.z) + Offset);
+                matrix.PostTranslate(new Vector3(0, 0, story.CurrentFoil.WorkingPlane.PlanePoint.z) + Offset);
                 BMeshObject mesh = new BMeshObject(document, entry.FullPath, entry.SceneNode);
                 mesh.Matrix = matrix;
-                document.Insert(mesh, bs.CurrentFoil, Document.UndoMode.WithoutUndo);
+                document.Insert(mesh, story.CurrentFoil, Document.UndoMode.WithoutUndo);
             }
             return true;
         }
