@@ -45,8 +45,8 @@ namespace Brivelin.PlugIns.AcpLoader
             if (helpFilePath != null)
             {
                 // register menu entry
-                PlugInMenuEntry pme = new PlugInMenuEntry(this, ResourceHelper.GetString("strPlugInName"), MenuCategories.StandardTools, SubMenuCategories.AcpTools, new MenuEntryEventHandler(OnHelpMenuClicked));
-                plugInHost.MenuAddEntry(pme);
+                PlugInMenuEntry menuEntry = new PlugInMenuEntry(this, ResourceHelper.GetString("strPlugInName"), MenuCategories.StandardTools, SubMenuCategories.AcpTools, new MenuEntryEventHandler(OnHelpMenuClicked));
+                plugInHost.MenuAddEntry(menuEntry);
             }
         }
 

@@ -90,9 +90,9 @@ namespace Brivelin.PlugIns.AcpLoader
                 return;
             }
             string path;
-            foreach (object i in pathListBox.CheckedItems)
+            foreach (object item in pathListBox.CheckedItems)
             {
-                path = i as string;
+                path = item as string;
                 if (path != null)
                 {
                     switch (_pathListType)

@@ -132,10 +132,10 @@ namespace Brivelin.PlugIns.AcpLoader
             try
             {
                 // A missing key at any level yields null and skips only this source.
-                RegistryKey hkeyClasses = Registry.ClassesRoot.OpenSubKey("mb_Software", false);
-                if (hkeyClasses != null)
+                RegistryKey hkeyVendor = Registry.ClassesRoot.OpenSubKey("mb_Software", false);
+                if (hkeyVendor != null)
                 {
-                    RegistryKey hkeyArCon = hkeyClasses.OpenSubKey("ArCon", false);
+                    RegistryKey hkeyArCon = hkeyVendor.OpenSubKey("ArCon", false);
                     if (hkeyArCon != null)
                     {
                         RegistryKey hkeyDestDir = hkeyArCon.OpenSubKey("DestDir", false);
@@ -152,13 +152,13 @@ namespace Brivelin.PlugIns.AcpLoader
                 RegistryKey hkeyCurrentUser = Registry.CurrentUser.OpenSubKey("Software", false);
                 if (hkeyCurrentUser != null)
                 {
-                    hkeyClasses = hkeyCurrentUser.OpenSubKey("mb Software AG", false);
-                    if (hkeyClasses != null)
+                    hkeyVendor = hkeyCurrentUser.OpenSubKey("mb Software AG", false);
+                    if (hkeyVendor != null)
                     {
-                        RegistryKey hkeyDBEdit = hkeyClasses.OpenSubKey("DBEdit", false);
-                        if (hkeyDBEdit != null)
+                        RegistryKey hkeyProduct = hkeyVendor.OpenSubKey("DBEdit", false);
+                        if (hkeyProduct != null)
                         {
-                            object oPath = hkeyDBEdit.GetValue("Path");
+                            object oPath = hkeyProduct.GetValue("Path");
                             // Each path segment named progPath is swapped, e.g. "D:\Programm"
                             // becomes "D:\Objekte" while "C:\Programme" stays. A path without
                             // progPath passes unchanged and is added as-is if the folder exists.
@@ -171,13 +171,13 @@ namespace Brivelin.PlugIns.AcpLoader
                 hkeyCurrentUser = Registry.CurrentUser.OpenSubKey("Software", false);
                 if (hkeyCurrentUser != null)
                 {
-                    hkeyClasses = hkeyCurrentUser.OpenSubKey("mb Software AG", false);
-                    if (hkeyClasses != null)
+                    hkeyVendor = hkeyCurrentUser.OpenSubKey("mb Software AG", false);
+                    if (hkeyVendor != null)
                     {
-                        RegistryKey hkeyDBEdit = hkeyClasses.OpenSubKey("O2C Player", false);
-                        if (hkeyDBEdit != null)
+                        RegistryKey hkeyProduct = hkeyVendor.OpenSubKey("O2C Player", false);
+                        if (hkeyProduct != null)
                         {
-                            object oPath = hkeyDBEdit.GetValue("ObjectPath");
+                            object oPath = hkeyProduct.GetValue("ObjectPath");
                             if (oPath != null)
                                 AddPath(paths, oPath.ToString());
                         }
@@ -187,13 +187,13 @@ namespace Brivelin.PlugIns.AcpLoader
                 hkeyCurrentUser = Registry.CurrentUser.OpenSubKey("Software", false);
                 if (hkeyCurrentUser != null)
                 {
-                    hkeyClasses = hkeyCurrentUser.OpenSubKey("planTEK", false);
-                    if (hkeyClasses != null)
+                    hkeyVendor = hkeyCurrentUser.OpenSubKey("planTEK", false);
+                    if (hkeyVendor != null)
                     {
-                        RegistryKey hkeyDBEdit = hkeyClasses.OpenSubKey("DBEdit", false);
-                        if (hkeyDBEdit != null)
+                        RegistryKey hkeyProduct = hkeyVendor.OpenSubKey("DBEdit", false);
+                        if (hkeyProduct != null)
                         {
-                            object oPath = hkeyDBEdit.GetValue("Path");
+                            object oPath = hkeyProduct.GetValue("Path");
                             if (oPath != null)
                                 AddPath(paths, progSegment.Replace(oPath.ToString(), objPath));
                         }
@@ -203,16 +203,16 @@ namespace Brivelin.PlugIns.AcpLoader
                 RegistryKey hkeyLocalMachine = Registry.LocalMachine.OpenSubKey("Software", false);
                 if (hkeyLocalMachine != null)
                 {
-                    hkeyClasses = hkeyLocalMachine.OpenSubKey("planTEK", false);
-                    if (hkeyClasses != null)
+                    hkeyVendor = hkeyLocalMachine.OpenSubKey("planTEK", false);
+                    if (hkeyVendor != null)
                     {
-                        RegistryKey hkeyInstall = hkeyClasses.OpenSubKey("INSTALLATION", false);
+                        RegistryKey hkeyInstall = hkeyVendor.OpenSubKey("INSTALLATION", false);
                         if (hkeyInstall != null)
                         {
-                            RegistryKey hkeyDBEdit = hkeyInstall.OpenSubKey("planTEKArcon", false);
-                            if (hkeyDBEdit != null)
+                            RegistryKey hkeyProduct = hkeyInstall.OpenSubKey("planTEKArcon", false);
+                            if (hkeyProduct != null)
                             {
-                                object oPath = hkeyDBEdit.GetValue("ArcDir");
+                                object oPath = hkeyProduct.GetValue("ArcDir");
                                 if (oPath != null)
                                     AddPath(paths, Path.Combine(oPath.ToString(), objPath));
                             }
