@@ -341,7 +341,7 @@ namespace Brivelin.CyApp
       BeginInvoke((MethodInvoker)delegate
       {
         m_CADPath = path;
-        Message message = Message.Create(Handle, sm_CBCycleThreadID, new IntPtr((int)CYViewerMessages.NewFile), IntPtr.Zero);
+        Message message = Message.Create(Handle, sm_CyViewerInteropMessage, new IntPtr((int)CYViewerMessages.NewFile), IntPtr.Zero);
         WndProc(ref message);
       });
     }

@@ -56,7 +56,7 @@ namespace Brivelin.CyApp
     private              StringObjectDictionary            m_categoriesToolBar;
     private System.Windows.Forms.ImageList m_imageListCategories;
     private readonly CatalogNotificationListener           m_catalogNotificationListener;
-    private static       int                           sm_CBCycleThreadID;
+    private static       int                           sm_CyViewerInteropMessage;
     private       ManagedPipe m_pCADPipe;
     private       Thread      m_threadReadPipe;
     private       string      m_CADPath;
@@ -233,7 +233,7 @@ namespace Brivelin.CyApp
 
         SplashScreen.ShowSplashScreen();
         // Register message
-        sm_CBCycleThreadID = User32Api.RegisterWindowMessage("BriveLinCyViewerInterop");
+        sm_CyViewerInteropMessage = User32Api.RegisterWindowMessage("BriveLinCyViewerInterop");
 
         // Plug-ins are collected before the core object types and properties are registered, and
         // the scene manager is started after both.
@@ -312,20 +312,20 @@ namespace Brivelin.CyApp
         }
 
 
-        string message = ResourceHelper.GetString("strPostMortemMessage");
+        string caption = ResourceHelper.GetString("strPostMortemMessage");
         {
-          string caption = ResourceHelper.GetString("strPostMortemMessage");
-          caption += "\n\n";
+          string message = ResourceHelper.GetString("strPostMortemMessage");
+          message += "\n\n";
           // The list of saved files is added only when at least one document was actually saved.
           if (!string.IsNullOrEmpty(savedSpecificFilePaths))
           {
-            caption += ResourceHelper.GetString("strPostMortemSaveMessage");
-            caption += savedSpecificFilePaths;
+            message += ResourceHelper.GetString("strPostMortemSaveMessage");
+            message += savedSpecificFilePaths;
           }
-          caption += "\n";
-          caption += ResourceHelper.GetString("strPostMortemExceptionMessage");
+          message += "\n";
+          message += ResourceHelper.GetString("strPostMortemExceptionMessage");
 
-          MessageBox.Show(caption, message,
+          MessageBox.Show(message, caption,
                MessageBoxButtons.OK, MessageBoxIcon.Warning);
         }
       }
@@ -502,10 +502,10 @@ namespace Brivelin.CyApp
             SystemConfig.OnDwmCompositionChanged();
             break;
         }
-        // sm_CBCycleThreadID holds the id returned by RegisterWindowMessage in Main; it is
+        // sm_CyViewerInteropMessage holds the id returned by RegisterWindowMessage in Main; it is
         // compared after the switch because the registered id is only known at run time and cannot
         // be a case label.
-        if (m.Msg == sm_CBCycleThreadID)
+        if (m.Msg == sm_CyViewerInteropMessage)
         {
           // Only the NewFile request is handled; other WParam values from the viewer message are
           // ignored. The file to place is read from m_CADPath, not from the message parameters.
