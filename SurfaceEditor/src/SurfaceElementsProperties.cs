@@ -90,15 +90,15 @@ namespace Brivelin.PlugIns.SurfaceEditor
 			if (ReferenceEquals(destination, this))
 				return;
 
-			SurfaceElementsProperties abstractSurfaceElementsProperties = destination as SurfaceElementsProperties;
+			SurfaceElementsProperties targetProperties = destination as SurfaceElementsProperties;
 
-			if (null == abstractSurfaceElementsProperties)
+			if (null == targetProperties)
 				throw new BaseArgumentException("Parameter has not type 'SurfaceElementsProperties'.", "destination");
 			
 			// Base values are copied first, then the surface-specific fields overwrite the
 			// target's.
-			base.CopyValuesTo(abstractSurfaceElementsProperties);
-			CopyFrom(this, abstractSurfaceElementsProperties);
+			base.CopyValuesTo(targetProperties);
+			CopyFrom(this, targetProperties);
 		}
 		
 		public override object Clone()
@@ -235,18 +235,18 @@ namespace Brivelin.PlugIns.SurfaceEditor
 
             // The page is titled with ObjectName; the SurfaceProperties page further down sets no
             // title.
-            var professionalPage = new SurfacePropertiesPage
+            var page = new SurfacePropertiesPage
                                                      {
                                                          Text = ObjectName
                                                      };
-            professionalPage.SetDataReference(this);
-            professionalPage.ListImage = ResourceHelper.LoadBitmap("imgSurface32") as Image;
+            page.SetDataReference(this);
+            page.ListImage = ResourceHelper.LoadBitmap("imgSurface32") as Image;
             // The page is hung under the parent node when there is one, otherwise at the top level
             // of the container.
             if (args.ParentPageNode != null)
-                args.ParentPageNode.PageNodes.Add(professionalPage);
+                args.ParentPageNode.PageNodes.Add(page);
             else
-                args.PageContainer.PageNodes.Add(professionalPage);			
+                args.PageContainer.PageNodes.Add(page);			
 			return true;
 		}
 
@@ -328,15 +328,14 @@ namespace Brivelin.PlugIns.SurfaceEditor
 						if (enumerator.Name == "Contours")
 						{
 							#pragma warning disable 612,618
-							List<SurfaceContour> foo = (List<SurfaceContour>)enumerator.Value;
+							List<SurfaceContour> oldContours = (List<SurfaceContour>)enumerator.Value;
 							#pragma warning restore 612,618
 							// Each old contour is moved into a fresh list of the current contour
 							// type, replacing whatever the base constructor set.
 							Contours = new List<Brivelin.CyAEC.Elements.Surfaces.SurfaceContour>();
-							foreach (SurfaceContour contour in foo)
+							foreach (SurfaceContour contour in oldContours)
 							{
-								Brivelin.CyAEC.Elements.Surfaces.SurfaceContour bar = contour;
-								Contours.Add(bar);
+								Contours.Add(contour);
 							}
 						}
 					}
@@ -358,13 +357,13 @@ namespace Brivelin.PlugIns.SurfaceEditor
 			if (ReferenceEquals(destination, this))
 				return;
 
-			SurfaceProperties bsProperties = destination as SurfaceProperties;
+			SurfaceProperties targetProperties = destination as SurfaceProperties;
 
-			if (null == bsProperties)
+			if (null == targetProperties)
 				throw new BaseArgumentException("Parameter has not type 'SurfaceProperties'.", "destination");
 			
-			base.CopyValuesTo(bsProperties);
-			CopyFrom(this, bsProperties);
+			base.CopyValuesTo(targetProperties);
+			CopyFrom(this, targetProperties);
 		}
 		
 		public override object Clone()
@@ -378,13 +377,13 @@ namespace Brivelin.PlugIns.SurfaceEditor
 			if (args == null)
 				return false;
 
-            var professionalPage = new SurfacePropertiesPage();
-            professionalPage.SetDataReference(this);
-            professionalPage.ListImage = ResourceHelper.LoadBitmap("imgSurface32") as Image;
+            var page = new SurfacePropertiesPage();
+            page.SetDataReference(this);
+            page.ListImage = ResourceHelper.LoadBitmap("imgSurface32") as Image;
             if (args.ParentPageNode != null)
-                args.ParentPageNode.PageNodes.Add(professionalPage);
+                args.ParentPageNode.PageNodes.Add(page);
             else
-                args.PageContainer.PageNodes.Add(professionalPage);
+                args.PageContainer.PageNodes.Add(page);
                 			
 			return true;
 		}
