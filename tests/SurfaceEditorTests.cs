@@ -20,7 +20,7 @@ using OldContour = Brivelin.PlugIns.SurfaceEditor.SurfaceContour;
 
 namespace Brivelin.Tests
 {
-    /// <summary>J12: the SurfaceEditor's surface properties, their page, defaults and serialisation.</summary>
+    /// <summary>The SurfaceEditor's surface properties, their page, defaults and serialisation.</summary>
     public class SurfaceEditorTests : IDisposable
     {
         readonly string config = Path.Combine(Path.GetTempPath(), "surface-defaults-" + Guid.NewGuid().ToString("N"));
