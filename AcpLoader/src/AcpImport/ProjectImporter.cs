@@ -46,636 +46,636 @@ namespace AcpImport
         readonly int[] StairRecordSizes = new int[] { 0xA1, 0xAD };
         const double MinWindowHeight = 0.25;
         const int MaxRecordSize = 0x10000;
-        internal bool ImportRoofs(Document @as, int by)
+        internal bool ImportRoofs(Document document, int storyIndex)
         {
-            if (@as == null || context == null)
+            if (document == null || context == null)
                 return false;
 
-            RecordBlock @do = GetBlock(RoofChunkBase + (uint)(by * 0x10));
-            if (@do == null)
+            RecordBlock block = GetBlock(RoofChunkBase + (uint)(storyIndex * 0x10));
+            if (block == null)
                 return true;
 
-            BEnvironment dx = AECManager.GetEnvironment(@as);
-            if (dx == null)
+            BEnvironment environment = AECManager.GetEnvironment(document);
+            if (environment == null)
                 return false;
 
-            BinaryReader dy = @do.OpenReader();
+            BinaryReader reader = block.OpenReader();
             try
             {
-                dy.BaseStream.Position = 0x8;
-                int dz = dy.ReadInt32();
-                for (int id = 0; id < dz; id++)
+                reader.BaseStream.Position = 0x8;
+                int count = reader.ReadInt32();
+                for (int index = 0; index < count; index++)
                 {
-                    long @if = dy.BaseStream.Position;
-                    int @in = dy.ReadInt32();
-                    dy.BaseStream.Position += 4;
-                    if (@if + @in > dy.BaseStream.Length)
+                    long start = reader.BaseStream.Position;
+                    int size = reader.ReadInt32();
+                    reader.BaseStream.Position += 4;
+                    if (start + size > reader.BaseStream.Length)
                     {
                         Logging.Log(this, string.Format("BaseStream exceeded! (-> {0})", MethodBase.GetCurrentMethod().Name), LoggingType.Error);
                         break;
                     }
 
-                    BStory @is = context.GetStory(dy.ReadInt32());
-                    if (@is == null || @is.CurrentFoil == null)
+                    BStory story = context.GetStory(reader.ReadInt32());
+                    if (story == null || story.CurrentFoil == null)
                     {
-                        dy.BaseStream.Position = @if + @in;
+                        reader.BaseStream.Position = start + size;
                         continue;
                     }
 
-                    dy.ReadInt32();
-                    dy.ReadInt32();
-                    int on = dy.ReadInt32();
-                    int or = dy.ReadInt32();
-                    ReadBool(dy);
-                    int ss = dy.ReadInt32();
-                    dy.ReadInt32();
-                    int st = dy.ReadInt32();
-                    dy.ReadInt32();
-                    dy.ReadInt32();
-                    dy.ReadInt32();
-                    dy.ReadInt32();
-                    dy.BaseStream.Position = @if + @in;
+                    reader.ReadInt32();
+                    reader.ReadInt32();
+                    int pointCount = reader.ReadInt32();
+                    int roofDataLength = reader.ReadInt32();
+                    ReadBool(reader);
+                    int preferredMaterialsFlag = reader.ReadInt32();
+                    reader.ReadInt32();
+                    int preferredMaterialsValue = reader.ReadInt32();
+                    reader.ReadInt32();
+                    reader.ReadInt32();
+                    reader.ReadInt32();
+                    reader.ReadInt32();
+                    reader.BaseStream.Position = start + size;
 
-                    List<int> su = ReadIntList(dy);
-                    List<int> sv = null;
-                    if (ss > 0 && st > 0)
-                        sv = ReadIntList(dy);
+                    List<int> materials = ReadIntList(reader);
+                    List<int> preferredMaterials = null;
+                    if (preferredMaterialsFlag > 0 && preferredMaterialsValue > 0)
+                        preferredMaterials = ReadIntList(reader);
 
-                    Poly2 sw = new Poly2();
-                    sw.Closed = true;
-                    int sx;
-                    for (sx = 0; sx < on; sx++)
-                        sw.AddPoint(ReadVector2(dy));
+                    Poly2 outline = new Poly2();
+                    outline.Closed = true;
+                    int pointIndex;
+                    for (pointIndex = 0; pointIndex < pointCount; pointIndex++)
+                        outline.AddPoint(ReadVector2(reader));
 
-                    RoofShapeProperties sy = Brivelin.CyCore.Application.BaseProps.FindBaseProperties(typeof(BaseRoofShape), 0) as RoofShapeProperties;
-                    if (sy == null)
+                    RoofShapeProperties properties = Brivelin.CyCore.Application.BaseProps.FindBaseProperties(typeof(BaseRoofShape), 0) as RoofShapeProperties;
+                    if (properties == null)
                     {
-                        sy = new RoofShapeProperties();
-                        sy.ReadDefaults(new CyDialogDefaultsEventArgs(sy, false));
+                        properties = new RoofShapeProperties();
+                        properties.ReadDefaults(new CyDialogDefaultsEventArgs(properties, false));
                     }
-                    sy.Materials.InstantiateVisuMaterials(true);
+                    properties.Materials.InstantiateVisuMaterials(true);
 
-                    Poly3 sz = new Poly3(sw, @is.CurrentFoil.WorkingPlane.PlanePoint.z);
-                    sz.Translate(Offset);
+                    Poly3 contour = new Poly3(outline, story.CurrentFoil.WorkingPlane.PlanePoint.z);
+                    contour.Translate(Offset);
 
-                    BaseRoofShape ta = new BaseRoofShape(@as, @is, sz, sy, false);
-                    long tb = dy.BaseStream.Position;
-                    RoofData tc = ReadRoofData(dy);
-                    dy.BaseStream.Position = tb + or;
-                    ApplyRoofData(ta, sz, tc);
-                    AddRoofTags(ta, sv ?? su);
-                    ta.RebuildSurfaces(true);
-                    FenviVan.BatiAEC.AECEvents.FireOnInsertBaseObject(ta, new FenviVan.BatiAEC.AECEventArgs(null, FenviVan.BatiAEC.eAECEventArgsDescription.Dependent));
-                    ta.ConstructSolidGeometryEx(true, true);
-                    @is.AddRoof(ta);
-                    @as.Insert(ta, @is.CurrentFoil, Document.UndoMode.WithoutUndo);
+                    BaseRoofShape roof = new BaseRoofShape(document, story, contour, properties, false);
+                    long roofDataStart = reader.BaseStream.Position;
+                    RoofData roofData = ReadRoofData(reader);
+                    reader.BaseStream.Position = roofDataStart + roofDataLength;
+                    ApplyRoofData(roof, contour, roofData);
+                    AddRoofTags(roof, preferredMaterials ?? materials);
+                    roof.RebuildSurfaces(true);
+                    FenviVan.BatiAEC.AECEvents.FireOnInsertBaseObject(roof, new FenviVan.BatiAEC.AECEventArgs(null, FenviVan.BatiAEC.eAECEventArgsDescription.Dependent));
+                    roof.ConstructSolidGeometryEx(true, true);
+                    story.AddRoof(roof);
+                    document.Insert(roof, story.CurrentFoil, Document.UndoMode.WithoutUndo);
                 }
             }
             finally
             {
-                @do.Close();
+                block.Close();
             }
             return true;
         }
-        internal bool ImportDormers(Document @as, int by)
+        internal bool ImportDormers(Document document, int storyIndex)
         {
-            if (@as == null || context == null)
+            if (document == null || context == null)
                 return false;
 
-            RecordBlock @do = GetBlock(DormerChunkBase + (uint)(by * 0x10));
-            if (@do == null)
+            RecordBlock block = GetBlock(DormerChunkBase + (uint)(storyIndex * 0x10));
+            if (block == null)
                 return true;
 
-            BEnvironment dx = AECManager.GetEnvironment(@as);
-            if (dx == null)
+            BEnvironment environment = AECManager.GetEnvironment(document);
+            if (environment == null)
                 return false;
 
-            BinaryReader dy = @do.OpenReader();
+            BinaryReader reader = block.OpenReader();
             try
             {
-                dy.BaseStream.Position = 0x8;
-                int dz = dy.ReadInt32();
-                for (int id = 0; id < dz; id++)
+                reader.BaseStream.Position = 0x8;
+                int count = reader.ReadInt32();
+                for (int index = 0; index < count; index++)
                 {
-                    long @if = dy.BaseStream.Position;
-                    int @in = dy.ReadInt32();
-                    int @is = dy.ReadInt32();
-                    if (@if + @is > dy.BaseStream.Length)
+                    long start = reader.BaseStream.Position;
+                    int size = reader.ReadInt32();
+                    int recordLength = reader.ReadInt32();
+                    if (start + recordLength > reader.BaseStream.Length)
                     {
                         Logging.Log(this, string.Format("BaseStream exceeded! (-> {0})", MethodBase.GetCurrentMethod().Name), LoggingType.Error);
                         break;
                     }
 
-                    BStory on = context.GetStory(dy.ReadInt32());
-                    if (on == null || on.CurrentFoil == null)
+                    BStory story = context.GetStory(reader.ReadInt32());
+                    if (story == null || story.CurrentFoil == null)
                     {
-                        dy.BaseStream.Position = @if + @is;
+                        reader.BaseStream.Position = start + recordLength;
                         continue;
                     }
 
-                    int or = dy.ReadInt32();
-                    dy.ReadInt32();
-                    int ss = dy.ReadInt32();
-                    List<Vector2> st = new List<Vector2>(Math.Max(0, Math.Min(ss, 12)));
-                    int su;
-                    for (su = 0; su < 12; su++)
+                    int typeCode = reader.ReadInt32();
+                    reader.ReadInt32();
+                    int pointCount = reader.ReadInt32();
+                    List<Vector2> points = new List<Vector2>(Math.Max(0, Math.Min(pointCount, 12)));
+                    int pointIndex;
+                    for (pointIndex = 0; pointIndex < 12; pointIndex++)
                     {
-                        if (su < ss)
+                        if (pointIndex < pointCount)
                         {
-                            Vector2 sv = ReadVector2(dy);
-                            sv.Translate(new Vector2(Offset));
-                            st.Add(sv);
+                            Vector2 point = ReadVector2(reader);
+                            point.Translate(new Vector2(Offset));
+                            points.Add(point);
                         }
                         else
-                            SkipEightBytes(dy);
+                            SkipEightBytes(reader);
                     }
-                    dy.ReadSingle(); dy.ReadSingle();
-                    SkipBytes(dy, 4);
-                    int sw = dy.ReadInt32();
-                    int sx = dy.ReadInt32();
-                    int sy = dy.ReadInt32();
-                    dy.ReadInt32(); dy.ReadInt32(); dy.ReadInt32();
-                    if (@in > 160)
-                        dy.ReadInt32();
+                    reader.ReadSingle(); reader.ReadSingle();
+                    SkipBytes(reader, 4);
+                    int materialsLength = reader.ReadInt32();
+                    int materialsFlag = reader.ReadInt32();
+                    int materialsValue = reader.ReadInt32();
+                    reader.ReadInt32(); reader.ReadInt32(); reader.ReadInt32();
+                    if (size > 160)
+                        reader.ReadInt32();
 
-                    dy.BaseStream.Position = @if + @in;
-                    SkipBytes(dy, sw);
-                    List<int> sz = null;
-                    if (sx > 0 && sy > 0)
-                        sz = ReadIntList(dy);
+                    reader.BaseStream.Position = start + size;
+                    SkipBytes(reader, materialsLength);
+                    List<int> materials = null;
+                    if (materialsFlag > 0 && materialsValue > 0)
+                        materials = ReadIntList(reader);
 
-                    dy.BaseStream.Position = @if + @is;
+                    reader.BaseStream.Position = start + recordLength;
 
-                    eDormerTypes ta;
-                    if (or == 0) ta = eDormerTypes.Flat;
-                    else if (or == 1) ta = eDormerTypes.Shed;
-                    else if (or == 2) ta = eDormerTypes.Gable;
-                    else if (or == 3) ta = eDormerTypes.Pentagon;
-                    else if (or == 4) ta = eDormerTypes.Trapezoid;
-                    else if (or == 5) ta = eDormerTypes.Triangle;
-                    else if (or == 6) ta = eDormerTypes.Segmental;
+                    eDormerTypes dormerType;
+                    if (typeCode == 0) dormerType = eDormerTypes.Flat;
+                    else if (typeCode == 1) dormerType = eDormerTypes.Shed;
+                    else if (typeCode == 2) dormerType = eDormerTypes.Gable;
+                    else if (typeCode == 3) dormerType = eDormerTypes.Pentagon;
+                    else if (typeCode == 4) dormerType = eDormerTypes.Trapezoid;
+                    else if (typeCode == 5) dormerType = eDormerTypes.Triangle;
+                    else if (typeCode == 6) dormerType = eDormerTypes.Segmental;
                     else
                     {
                         context.AddWarningUnique(ResourceHelper.GetString("strDormerType7NotSupported"), true);
                         continue;
                     }
 
-                    BasePropertiesCollList tb = new BasePropertiesCollList();
+                    BasePropertiesCollList propertiesList = new BasePropertiesCollList();
 
-                    DormerShapeProperties tc = Brivelin.CyCore.Application.BaseProps.FindBaseProperties(typeof(BaseDormerShape), (int)ta, typeof(DormerShapeProperties)) as DormerShapeProperties;
-                    if (tc == null)
+                    DormerShapeProperties dormerProperties = Brivelin.CyCore.Application.BaseProps.FindBaseProperties(typeof(BaseDormerShape), (int)dormerType, typeof(DormerShapeProperties)) as DormerShapeProperties;
+                    if (dormerProperties == null)
                     {
-                        tc = new DormerShapeProperties(ta);
-                        tc.ReadDefaults(new CyDialogDefaultsEventArgs(tc, false));
+                        dormerProperties = new DormerShapeProperties(dormerType);
+                        dormerProperties.ReadDefaults(new CyDialogDefaultsEventArgs(dormerProperties, false));
                     }
-                    if (tc.Materials.Count == 0)
-                        tc.CreateDefaultMaterials();
-                    tc.Materials.InstantiateVisuMaterials(true);
-                    tb.Add(tc);
+                    if (dormerProperties.Materials.Count == 0)
+                        dormerProperties.CreateDefaultMaterials();
+                    dormerProperties.Materials.InstantiateVisuMaterials(true);
+                    propertiesList.Add(dormerProperties);
 
-                    Array td = Enum.GetValues(typeof(WallLocation));
-                    foreach (object te in td)
+                    Array wallLocations = Enum.GetValues(typeof(WallLocation));
+                    foreach (object wallLocation in wallLocations)
                     {
-                        BaseWallProperties tf = Brivelin.CyCore.Application.BaseProps.FindBaseProperties(typeof(BaseDormerShape), (int)te, typeof(BaseWallProperties)) as BaseWallProperties;
-                        if (tf == null)
+                        BaseWallProperties wallProperties = Brivelin.CyCore.Application.BaseProps.FindBaseProperties(typeof(BaseDormerShape), (int)wallLocation, typeof(BaseWallProperties)) as BaseWallProperties;
+                        if (wallProperties == null)
                         {
-                            tf = new BaseWallProperties(typeof(BaseDormer), (int)te, false);
-                            tf.ReadDefaults(new CyDialogDefaultsEventArgs(tf, false));
+                            wallProperties = new BaseWallProperties(typeof(BaseDormer), (int)wallLocation, false);
+                            wallProperties.ReadDefaults(new CyDialogDefaultsEventArgs(wallProperties, false));
                         }
-                        if (tf.Materials.Count == 0)
-                            tf.CreateDefaultMaterials();
-                        tf.Materials.InstantiateVisuMaterials(true);
-                        tb.Add(tf);
+                        if (wallProperties.Materials.Count == 0)
+                            wallProperties.CreateDefaultMaterials();
+                        wallProperties.Materials.InstantiateVisuMaterials(true);
+                        propertiesList.Add(wallProperties);
 
-                        BaseLayoutProperties tg = Brivelin.CyCore.Application.BaseProps.FindBaseProperties(typeof(BaseDormerShape), (int)te, typeof(BaseLayoutProperties)) as BaseLayoutProperties;
-                        if (tg == null)
+                        BaseLayoutProperties layoutProperties = Brivelin.CyCore.Application.BaseProps.FindBaseProperties(typeof(BaseDormerShape), (int)wallLocation, typeof(BaseLayoutProperties)) as BaseLayoutProperties;
+                        if (layoutProperties == null)
                         {
-                            tg = new BaseLayoutProperties(typeof(BaseDormer), (int)te, false);
-                            tg.ReadDefaults(new CyDialogDefaultsEventArgs(tg, false));
+                            layoutProperties = new BaseLayoutProperties(typeof(BaseDormer), (int)wallLocation, false);
+                            layoutProperties.ReadDefaults(new CyDialogDefaultsEventArgs(layoutProperties, false));
                         }
-                        if (tg.Materials.Count == 0)
-                            tg.CreateDefaultMaterials();
-                        tg.Materials.InstantiateVisuMaterials(true);
-                        tb.Add(tg);
-                    }
-
-                    List<AECRoofSurface> th = new List<AECRoofSurface>();
-
-                    RoofSection ti = null;
-                    Type tj = typeof(BaseDormerShape);
-                    foreach (IBaseObject ua in on.CurrentFoil)
-                    {
-                        BaseObject tk = ua as BaseObject;
-                        BaseRoofSurface tl = tk as BaseRoofSurface;
-                        if (tl != null)
-                        {
-                            object tm = tl.FindParent(tj);
-                            if (tm == null && tl.RoofSurface != null)
-                                th.Add(tl);
-                        }
+                        if (layoutProperties.Materials.Count == 0)
+                            layoutProperties.CreateDefaultMaterials();
+                        layoutProperties.Materials.InstantiateVisuMaterials(true);
+                        propertiesList.Add(layoutProperties);
                     }
 
-                    Ray tn = new Ray(new Vector3(st[0], 1000), Vector3.negativeUnitZ);
-                    Vector3 to = new Vector3();
-                    AECRoofSurface tp = BaseRoofShape.PickRoofSurface(th, tn, ref to);
-                    if (tp != null)
-                        ti = tp.ParentRoofSectionData;
-                    if (ti != null)
+                    List<AECRoofSurface> roofSurfaces = new List<AECRoofSurface>();
+
+                    RoofSection roofSection = null;
+                    Type dormerShapeType = typeof(BaseDormerShape);
+                    foreach (IBaseObject item in story.CurrentFoil)
                     {
-                        Line3 tq = ti.ReferenceEdge;
-                        Vector3 tr = tq.p2 - tq.p1;
-                        Matrix34 ts = Matrix34.Translation(-tq.p1.x, -tq.p1.y, -tq.p1.z) *
-                              Matrix34.RotationZ(Util.Atan2(tr.y, tr.x));
-                        Vector2 tt = ts.MultPointUV(st[0].x, st[0].y, 0);
-
-                        tc.IsCursoring = false;
-                        tc.ParentSection = ti;
-                        tc.LocalPosition = tt;
-                        tc.Width = st[0].GetDistanceTo(st[1]);
-
-                        BaseDormerShape tu = new BaseDormerShape(@as, ti, false, tb);
-                        tu.CreateShapeStructure();
-                        AECElement tv = tu.GetSectionElement(ti);
-                        if (tv != null)
+                        BaseObject baseObject = item as BaseObject;
+                        BaseRoofSurface roofSurface = baseObject as BaseRoofSurface;
+                        if (roofSurface != null)
                         {
-                            tu.InsertIntoRoof(tv);
-                            @as.Insert(tu, on.CurrentFoil, Document.UndoMode.WithoutUndo);
+                            object parent = roofSurface.FindParent(dormerShapeType);
+                            if (parent == null && roofSurface.RoofSurface != null)
+                                roofSurfaces.Add(roofSurface);
                         }
-                        AddDormerTags(tu, sz);
+                    }
+
+                    Ray ray = new Ray(new Vector3(points[0], 1000), Vector3.negativeUnitZ);
+                    Vector3 pickedPoint = new Vector3();
+                    AECRoofSurface pickedSurface = BaseRoofShape.PickRoofSurface(roofSurfaces, ray, ref pickedPoint);
+                    if (pickedSurface != null)
+                        roofSection = pickedSurface.ParentRoofSectionData;
+                    if (roofSection != null)
+                    {
+                        Line3 referenceEdge = roofSection.ReferenceEdge;
+                        Vector3 edgeDirection = referenceEdge.p2 - referenceEdge.p1;
+                        Matrix34 edgeTransform = Matrix34.Translation(-referenceEdge.p1.x, -referenceEdge.p1.y, -referenceEdge.p1.z) *
+                              Matrix34.RotationZ(Util.Atan2(edgeDirection.y, edgeDirection.x));
+                        Vector2 localPosition = edgeTransform.MultPointUV(points[0].x, points[0].y, 0);
+
+                        dormerProperties.IsCursoring = false;
+                        dormerProperties.ParentSection = roofSection;
+                        dormerProperties.LocalPosition = localPosition;
+                        dormerProperties.Width = points[0].GetDistanceTo(points[1]);
+
+                        BaseDormerShape dormer = new BaseDormerShape(document, roofSection, false, propertiesList);
+                        dormer.CreateShapeStructure();
+                        AECElement sectionElement = dormer.GetSectionElement(roofSection);
+                        if (sectionElement != null)
+                        {
+                            dormer.InsertIntoRoof(sectionElement);
+                            document.Insert(dormer, story.CurrentFoil, Document.UndoMode.WithoutUndo);
+                        }
+                        AddDormerTags(dormer, materials);
                     }
                 }
             }
             finally
             {
-                @do.Close();
+                block.Close();
             }
             return true;
         }
-        internal bool ImportStairs(Document @as, int by)
+        internal bool ImportStairs(Document document, int storyIndex)
         {
-            if (@as == null || context == null)
+            if (document == null || context == null)
                 return false;
 
-            RecordBlock @do = GetBlock(StairChunkBase + (uint)(by * 0x10));
-            if (@do == null)
+            RecordBlock block = GetBlock(StairChunkBase + (uint)(storyIndex * 0x10));
+            if (block == null)
                 return true;
 
-            BinaryReader dx = @do.OpenReader();
+            BinaryReader reader = block.OpenReader();
             try
             {
-                dx.BaseStream.Position = 0x8;
-                int dy = dx.ReadInt32();
-                for (int dz = 0; dz < dy; dz++)
+                reader.BaseStream.Position = 0x8;
+                int count = reader.ReadInt32();
+                for (int index = 0; index < count; index++)
                 {
-                    long id = dx.BaseStream.Position;
+                    long start = reader.BaseStream.Position;
 
-                    int @if = dx.ReadInt32();
-                    if (!IsValidRecordSize(@if, StairRecordSizes))
-                        @if = SeekValidRecordSize(dx, StairRecordSizes, SeekLimit);
-                    if (@if < 0 || @if > MaxRecordSize)
+                    int size = reader.ReadInt32();
+                    if (!IsValidRecordSize(size, StairRecordSizes))
+                        size = SeekValidRecordSize(reader, StairRecordSizes, SeekLimit);
+                    if (size < 0 || size > MaxRecordSize)
                         break;
 
-                    dx.ReadInt32();
+                    reader.ReadInt32();
 
-                    if (id + @if > dx.BaseStream.Length)
+                    if (start + size > reader.BaseStream.Length)
                     {
                         Logging.Log(this, string.Format("BaseStream exceeded! (-> {0})", MethodBase.GetCurrentMethod().Name), LoggingType.Error);
                         break;
                     }
 
-                    BStory @in = context.GetStory(dx.ReadInt32());
-                    if (@in == null || @in.CurrentFoil == null)
+                    BStory story = context.GetStory(reader.ReadInt32());
+                    if (story == null || story.CurrentFoil == null)
                     {
-                        dx.BaseStream.Position = id + @if;
+                        reader.BaseStream.Position = start + size;
                         continue;
                     }
 
-                    dx.ReadInt32();
-                    int @is = dx.ReadInt32();
-                    ReadBool(dx);
-                    int on = dx.ReadInt32();
-                    Vector2 or = ReadVector2(dx);
-                    Vector2 ss = ReadVector2(dx);
-                    Vector2 st = ReadVector2(dx);
-                    dx.BaseStream.Position += 5;
-                    int su = dx.ReadInt32();
-                    if (on < 0 || on == 12 || on == 13 || on > 15)
+                    reader.ReadInt32();
+                    int trailingLength = reader.ReadInt32();
+                    ReadBool(reader);
+                    int stairType = reader.ReadInt32();
+                    Vector2 pointA = ReadVector2(reader);
+                    Vector2 pointB = ReadVector2(reader);
+                    Vector2 pointC = ReadVector2(reader);
+                    reader.BaseStream.Position += 5;
+                    int extraLength = reader.ReadInt32();
+                    if (stairType < 0 || stairType == 12 || stairType == 13 || stairType > 15)
                     {
-                        if (on == 12)
+                        if (stairType == 12)
                             context.AddWarning(ResourceHelper.GetString("strStairType12NotSupported"));
-                        else if (on == 13)
+                        else if (stairType == 13)
                             context.AddWarning(ResourceHelper.GetString("strStairType13NotSupported"));
                         else
                             context.AddWarning(ResourceHelper.GetString("strStairTypeUnknownNotSupported"));
-                        dx.BaseStream.Position = id + @if + @is + su;
+                        reader.BaseStream.Position = start + size + trailingLength + extraLength;
                         continue;
                     }
 
-                    double sv;
-                    TextData sw = ReadTextDataWithAngle(dx, out sv);
-                    Vector2 sx = ReadVector2(dx);
-                    bool sy = ReadBool(dx);
-                    ReadBool(dx);
-                    ReadBool(dx);
-                    if (@if >= 153)
-                        dx.ReadInt32();
-                    if (@if >= 161)
+                    double textAngle;
+                    TextData textData = ReadTextDataWithAngle(reader, out textAngle);
+                    Vector2 textPosition = ReadVector2(reader);
+                    bool textAutoPlace = ReadBool(reader);
+                    ReadBool(reader);
+                    ReadBool(reader);
+                    if (size >= 153)
+                        reader.ReadInt32();
+                    if (size >= 161)
                     {
-                        ReadBool(dx);
-                        dx.ReadInt32();
+                        ReadBool(reader);
+                        reader.ReadInt32();
                     }
-                    dx.BaseStream.Position = id + @if;
-                    List<int> sz = ReadIntList(dx);
+                    reader.BaseStream.Position = start + size;
+                    List<int> materials = ReadIntList(reader);
 
-                    BaseStairProperties ta = Brivelin.CyCore.Application.BaseProps.FindBaseProperties(typeof(BaseStair), 0) as BaseStairProperties;
-                    if (ta == null)
+                    BaseStairProperties defaultProperties = Brivelin.CyCore.Application.BaseProps.FindBaseProperties(typeof(BaseStair), 0) as BaseStairProperties;
+                    if (defaultProperties == null)
                     {
-                        ta = new BaseStairProperties(typeof(BaseStair), 0);
-                        ta.ReadDefaults(new CyDialogDefaultsEventArgs(ta, false));
+                        defaultProperties = new BaseStairProperties(typeof(BaseStair), 0);
+                        defaultProperties.ReadDefaults(new CyDialogDefaultsEventArgs(defaultProperties, false));
                     }
-                    ta.Materials.InstantiateVisuMaterials(true);
+                    defaultProperties.Materials.InstantiateVisuMaterials(true);
 
-                    BaseStairProperties tb = ta.Clone() as BaseStairProperties;
-                    this.SetStairInput(tb, on, or, ss, st, @in.CurrentFoil.WorkingPlane.PlanePoint.z);
-                    ReadStairProperties(tb, on, dx);
+                    BaseStairProperties stairProperties = defaultProperties.Clone() as BaseStairProperties;
+                    this.SetStairInput(stairProperties, stairType, pointA, pointB, pointC, story.CurrentFoil.WorkingPlane.PlanePoint.z);
+                    ReadStairProperties(stairProperties, stairType, reader);
 
-                    if (tb.StairType == eStairType.ByRiserAndTreadCount || tb.StairType == eStairType.ByHeightAndGoing)
+                    if (stairProperties.StairType == eStairType.ByRiserAndTreadCount || stairProperties.StairType == eStairType.ByHeightAndGoing)
                     {
-                        StaircaseBase tc = new StaircaseBase(tb);
-                        if (tc.CreateCurves(true, false))
+                        StaircaseBase staircase = new StaircaseBase(stairProperties);
+                        if (staircase.CreateCurves(true, false))
                         {
-                            tb.StairLength = tc.CurveWalkingLine.Lenght;
-                            int td = 0;
-                            double te = 0, tf = 0;
-                            if (StaircaseBase.ComputeOptimumRiseToRunRatio(tb.StairHeight, tb.StairLength, ref td, ref te, ref tf))
+                            stairProperties.StairLength = staircase.CurveWalkingLine.Lenght;
+                            int stepCount = 0;
+                            double stepHeight = 0, going = 0;
+                            if (StaircaseBase.ComputeOptimumRiseToRunRatio(stairProperties.StairHeight, stairProperties.StairLength, ref stepCount, ref stepHeight, ref going))
                             {
-                                tb.StairSteps = td;
-                                tb.Going = tf;
-                                tb.StepHeight = te;
+                                stairProperties.StairSteps = stepCount;
+                                stairProperties.Going = going;
+                                stairProperties.StepHeight = stepHeight;
                             }
                         }
                     }
                     else
-                        tb.StairSteps = 0;
+                        stairProperties.StairSteps = 0;
 
-                    BaseStair tg = new BaseStair(@as, @in, tb);
-                    tg.Tag = new ObjectTagList(5);
-                    AddStairTags(tg, sz);
+                    BaseStair stair = new BaseStair(document, story, stairProperties);
+                    stair.Tag = new ObjectTagList(5);
+                    AddStairTags(stair, materials);
 
-                    TextProperties th = new TextProperties(typeof(BStairText), 0);
-                    th.ReadDefaults(new CyDialogDefaultsEventArgs(th, false));
-                    th.Angle = sv;
-                    th.TextData.CopyValuesFrom(sw);
-                    th.CreateFontObject();
-                    BStairText ti = new BStairText(@as, tg, null, th);
+                    TextProperties textProperties = new TextProperties(typeof(BStairText), 0);
+                    textProperties.ReadDefaults(new CyDialogDefaultsEventArgs(textProperties, false));
+                    textProperties.Angle = textAngle;
+                    textProperties.TextData.CopyValuesFrom(textData);
+                    textProperties.CreateFontObject();
+                    BStairText stairText = new BStairText(document, stair, null, textProperties);
 
-                    @as.Insert(tg, @in.CurrentFoil, Document.UndoMode.WithoutUndo);
+                    document.Insert(stair, story.CurrentFoil, Document.UndoMode.WithoutUndo);
 
-                    tg.CreateAndInsertAperture();
+                    stair.CreateAndInsertAperture();
 
-                    if (!sy)
+                    if (!textAutoPlace)
                     {
-                        @as.ViewManRemove(ti, false);
-                        ti.ChildTextProps.AutoPlace = false;
-                        ti.TextProps.Angle = sv;
-                        ti.Transformation.Reset();
-                        ti.Transformation.MoveTo(new Vector2(Offset) + sx);
-                        @as.ViewManInsert(ti, false);
+                        document.ViewManRemove(stairText, false);
+                        stairText.ChildTextProps.AutoPlace = false;
+                        stairText.TextProps.Angle = textAngle;
+                        stairText.Transformation.Reset();
+                        stairText.Transformation.MoveTo(new Vector2(Offset) + textPosition);
+                        document.ViewManInsert(stairText, false);
                     }
 
-                    dx.BaseStream.Position = id + @if + @is + su;
+                    reader.BaseStream.Position = start + size + trailingLength + extraLength;
                 }
             }
             finally
             {
-                @do.Close();
+                block.Close();
             }
             return true;
         }
-        internal bool ImportCeilingHoles(Document @as, int by)
+        internal bool ImportCeilingHoles(Document document, int storyIndex)
         {
-            if (@as == null || context == null)
+            if (document == null || context == null)
                 return false;
 
-            RecordBlock @do = GetBlock(CeilingHoleChunkBase + (uint)(by * 0x10));
-            if (@do == null)
+            RecordBlock block = GetBlock(CeilingHoleChunkBase + (uint)(storyIndex * 0x10));
+            if (block == null)
                 return true;
 
-            BinaryReader dx = @do.OpenReader();
+            BinaryReader reader = block.OpenReader();
             try
             {
-                dx.BaseStream.Position = 0x8;
-                int dy = dx.ReadInt32();
-                for (int dz = 0; dz < dy; dz++)
+                reader.BaseStream.Position = 0x8;
+                int count = reader.ReadInt32();
+                for (int index = 0; index < count; index++)
                 {
-                    long id = dx.BaseStream.Position;
-                    int @if = dx.ReadInt32();
-                    dx.ReadInt32();
-                    if (!IsValidRecordSize(@if, CeilingHoleChunkBase))
+                    long start = reader.BaseStream.Position;
+                    int size = reader.ReadInt32();
+                    reader.ReadInt32();
+                    if (!IsValidRecordSize(size, CeilingHoleChunkBase))
                     {
-                        @if = SearchValidRecordSize(dx, id, CeilingHoleChunkBase);
-                        if (@if < 0)
+                        size = SearchValidRecordSize(reader, start, CeilingHoleChunkBase);
+                        if (size < 0)
                             break;
-                        dx.ReadInt32();
+                        reader.ReadInt32();
                     }
 
-                    if (id + @if > dx.BaseStream.Length)
+                    if (start + size > reader.BaseStream.Length)
                     {
                         Logging.Log(this, string.Format("BaseStream exceeded! (-> {0})", MethodBase.GetCurrentMethod().Name), LoggingType.Error);
                         break;
                     }
 
-                    BFoil @in = context.GetStoryFoil(dx.ReadInt32());
-                    int @is = dx.ReadInt32();
-                    if (@in == null)
+                    BFoil foil = context.GetStoryFoil(reader.ReadInt32());
+                    int outlineLength = reader.ReadInt32();
+                    if (foil == null)
                     {
-                        dx.BaseStream.Position = id + @if + @is;
+                        reader.BaseStream.Position = start + size + outlineLength;
                         continue;
                     }
 
-                    dx.ReadInt32();
-                    dx.BaseStream.Position = id + @if;
-                    Poly2 on = ReadPoly(dx, null);
-                    if (on == null)
+                    reader.ReadInt32();
+                    reader.BaseStream.Position = start + size;
+                    Poly2 outline = ReadPoly(reader, null);
+                    if (outline == null)
                         break;
 
-                    on.Translate(Offset.x, Offset.y);
+                    outline.Translate(Offset.x, Offset.y);
 
-                    BaseCeiling or = null;
-                    BEnvironment ss = AECManager.GetEnvironment(@as);
-                    if (ss != null)
-                        or = ss.GetObjectAtPos(ObjectSearchScope.StoryAndViews, @in, typeof(BaseCeiling), on.GetCentroid()) as BaseCeiling;
-                    if (or != null)
+                    BaseCeiling ceiling = null;
+                    BEnvironment environment = AECManager.GetEnvironment(document);
+                    if (environment != null)
+                        ceiling = environment.GetObjectAtPos(ObjectSearchScope.StoryAndViews, foil, typeof(BaseCeiling), outline.GetCentroid()) as BaseCeiling;
+                    if (ceiling != null)
                     {
-                        BasePropertiesCollList st = Brivelin.CyCore.Application.BaseProps.FindBasePropertiesList(typeof(BaseHole), 1);
-                        if (st.Count == 0)
-                            st.Add(new BaseHoleProperties(HoleType.POLY_HOLE));
+                        BasePropertiesCollList propertiesList = Brivelin.CyCore.Application.BaseProps.FindBasePropertiesList(typeof(BaseHole), 1);
+                        if (propertiesList.Count == 0)
+                            propertiesList.Add(new BaseHoleProperties(HoleType.POLY_HOLE));
 
-                        double su = @in.WorkingPlane.PlanePoint.z + or.CeilingProps.Level + 0.5 * or.CeilingProps.Thickness;
-                        Vector3 sv = new Vector3(on.GetCenter(), su);
-                        BBox2 sw = on.GetBBox();
-                        on.Translate(-sw.min.x - 0.5 * sw.Width, -sw.min.y - 0.5 * sw.Height);
+                        double centerZ = foil.WorkingPlane.PlanePoint.z + ceiling.CeilingProps.Level + 0.5 * ceiling.CeilingProps.Thickness;
+                        Vector3 center = new Vector3(outline.GetCenter(), centerZ);
+                        BBox2 bounds = outline.GetBBox();
+                        outline.Translate(-bounds.min.x - 0.5 * bounds.Width, -bounds.min.y - 0.5 * bounds.Height);
 
-                        BaseOpeningElementContour sx = new BaseOpeningElementContour();
-                        sx.Origin.CopyValuesFrom(on.Points[0]);
-                        sx.AddPoly(on);
+                        BaseOpeningElementContour contour = new BaseOpeningElementContour();
+                        contour.Origin.CopyValuesFrom(outline.Points[0]);
+                        contour.AddPoly(outline);
 
-                        Transform3D sy = new Transform3D();
-                        sy.Move(sv);
+                        Transform3D transform = new Transform3D();
+                        transform.Move(center);
 
-                        BaseHole sz = new BaseHole(@as, or, sx, sy, Vector3.unitZ, st, HoleType.POLY_HOLE, false);
+                        BaseHole hole = new BaseHole(document, ceiling, contour, transform, Vector3.unitZ, propertiesList, HoleType.POLY_HOLE, false);
 
-                        @as.ViewManRemove(or, false);
-                        or.AddChildElement(sz, false);
-                        @as.Insert(sz, @in, Document.UndoMode.WithoutUndo);
-                        @as.ViewManInsert(or, false);
-                        sz.AddOpeningToFloorAbove();
+                        document.ViewManRemove(ceiling, false);
+                        ceiling.AddChildElement(hole, false);
+                        document.Insert(hole, foil, Document.UndoMode.WithoutUndo);
+                        document.ViewManInsert(ceiling, false);
+                        hole.AddOpeningToFloorAbove();
                     }
 
-                    dx.BaseStream.Position = id + @if + @is;
+                    reader.BaseStream.Position = start + size + outlineLength;
                 }
             }
             finally
             {
-                @do.Close();
+                block.Close();
             }
             return true;
         }
-        internal bool ImportGuides(Document @as, int by)
+        internal bool ImportGuides(Document document, int storyIndex)
         {
-            if (@as == null || context == null)
+            if (document == null || context == null)
                 return false;
 
-            RecordBlock @do = GetBlock(0x60000u + (uint)(by * 0x10));
-            if (@do == null)
+            RecordBlock block = GetBlock(0x60000u + (uint)(storyIndex * 0x10));
+            if (block == null)
                 return true;
 
-            BinaryReader dx = @do.OpenReader();
+            BinaryReader reader = block.OpenReader();
             try
             {
-                dx.BaseStream.Position = 0x8;
-                int dy = dx.ReadInt32();
-                for (int dz = 0; dz < dy; dz++)
+                reader.BaseStream.Position = 0x8;
+                int count = reader.ReadInt32();
+                for (int index = 0; index < count; index++)
                 {
-                    long id = dx.BaseStream.Position;
-                    int @if = dx.ReadInt32();
-                    if (id + @if > dx.BaseStream.Length)
+                    long start = reader.BaseStream.Position;
+                    int size = reader.ReadInt32();
+                    if (start + size > reader.BaseStream.Length)
                     {
                         Logging.Log(this, string.Format("BaseStream exceeded! (-> {0})", MethodBase.GetCurrentMethod().Name), LoggingType.Error);
                         break;
                     }
 
-                    bool @in = dx.ReadBoolean();
-                    Vector2 @is = ReadVector2(dx);
-                    Vector2 on = ReadVector2(dx);
-                    int or = dx.ReadInt16();
-                    Color ss = ReadColorArgb(dx);
-                    int st = dx.ReadByte();
-                    dx.BaseStream.Position += 4;
+                    bool isRay = reader.ReadBoolean();
+                    Vector2 planPointA = ReadVector2(reader);
+                    Vector2 planPointB = ReadVector2(reader);
+                    int penStyleCode = reader.ReadInt16();
+                    Color lineColor = ReadColorArgb(reader);
+                    int storyNumber = reader.ReadByte();
+                    reader.BaseStream.Position += 4;
 
-                    BFoil su = context.GetStoryFoil(st);
-                    if (su == null)
+                    BFoil foil = context.GetStoryFoil(storyNumber);
+                    if (foil == null)
                     {
-                        dx.BaseStream.Position = id + @if;
+                        reader.BaseStream.Position = start + size;
                         continue;
                     }
 
-                    GuideProperties sv = Brivelin.CyCore.Application.BaseProps.FindBaseProperties(typeof(BGuide), 0) as GuideProperties;
-                    if (sv == null)
+                    GuideProperties properties = Brivelin.CyCore.Application.BaseProps.FindBaseProperties(typeof(BGuide), 0) as GuideProperties;
+                    if (properties == null)
                     {
-                        sv = new GuideProperties();
-                        sv.ReadDefaults(new CyDialogDefaultsEventArgs(sv, false));
+                        properties = new GuideProperties();
+                        properties.ReadDefaults(new CyDialogDefaultsEventArgs(properties, false));
                     }
-                    sv.GuideType = GuideType.ToPoint;
-                    sv.LineType = GuideLineType.Dashed;
-                    sv.LineProps.PenStyle = GetPenStyle(or);
-                    sv.LineProps.LineColor = ss;
+                    properties.GuideType = GuideType.ToPoint;
+                    properties.LineType = GuideLineType.Dashed;
+                    properties.LineProps.PenStyle = GetPenStyle(penStyleCode);
+                    properties.LineProps.LineColor = lineColor;
 
-                    Vector3 sw = new Vector3(@is, su.WorkingPlane.PlanePoint.z);
-                    sw.Translate(Offset);
-                    Vector3 sx = new Vector3(on, su.WorkingPlane.PlanePoint.z);
-                    sx.Translate(Offset);
+                    Vector3 pointA = new Vector3(planPointA, foil.WorkingPlane.PlanePoint.z);
+                    pointA.Translate(Offset);
+                    Vector3 pointB = new Vector3(planPointB, foil.WorkingPlane.PlanePoint.z);
+                    pointB.Translate(Offset);
 
-                    GuideLineExtensionType sy = @in ? GuideLineExtensionType.Ray : GuideLineExtensionType.Single;
+                    GuideLineExtensionType extensionType = isRay ? GuideLineExtensionType.Ray : GuideLineExtensionType.Single;
 
-                    BGuide sz = new BGuide(@as, false, GuideType.ToPoint, sy, GuideLineType.Dashed, sv, sw, sx);
-                    @as.Insert(sz, su, Document.UndoMode.WithoutUndo);
+                    BGuide guide = new BGuide(document, false, GuideType.ToPoint, extensionType, GuideLineType.Dashed, properties, pointA, pointB);
+                    document.Insert(guide, foil, Document.UndoMode.WithoutUndo);
 
-                    dx.BaseStream.Position = id + @if;
+                    reader.BaseStream.Position = start + size;
                 }
             }
             finally
             {
-                @do.Close();
+                block.Close();
             }
 
             return true;
         }
-        internal bool ImportTexts(Document @as, int by)
+        internal bool ImportTexts(Document document, int storyIndex)
         {
-            if (@as == null || context == null)
+            if (document == null || context == null)
                 return false;
 
-            RecordBlock @do = GetBlock(AcpChunkFile.TextChunkBase + (uint)(by * 0x10));
-            if (@do == null)
+            RecordBlock block = GetBlock(AcpChunkFile.TextChunkBase + (uint)(storyIndex * 0x10));
+            if (block == null)
                 return true;
 
-            BinaryReader dx = @do.OpenReader();
+            BinaryReader reader = block.OpenReader();
             try
             {
-                dx.BaseStream.Position = 0x8;
-                int dy = dx.ReadInt32();
-                for (int dz = 0; dz < dy; dz++)
+                reader.BaseStream.Position = 0x8;
+                int count = reader.ReadInt32();
+                for (int index = 0; index < count; index++)
                 {
-                    long id = dx.BaseStream.Position;
-                    int @if = dx.ReadInt32();
-                    if (id + @if > dx.BaseStream.Length)
+                    long start = reader.BaseStream.Position;
+                    int size = reader.ReadInt32();
+                    if (start + size > reader.BaseStream.Length)
                     {
                         Logging.Log(this, string.Format("BaseStream exceeded! (-> {0})", MethodBase.GetCurrentMethod().Name), LoggingType.Error);
                         break;
                     }
 
-                    double @in;
-                    TextData @is = ReadTextDataWithAngle(dx, out @in);
-                    Vector2 on = ReadVector2(dx);
-                    int or = dx.ReadByte();
-                    dx.BaseStream.Position += 4;
-                    int ss = dx.ReadInt32();
+                    double angle;
+                    TextData textData = ReadTextDataWithAngle(reader, out angle);
+                    Vector2 position = ReadVector2(reader);
+                    int storyNumber = reader.ReadByte();
+                    reader.BaseStream.Position += 4;
+                    int textLength = reader.ReadInt32();
 
-                    BFoil st = context.GetStoryFoil(or);
-                    if (st == null)
+                    BFoil foil = context.GetStoryFoil(storyNumber);
+                    if (foil == null)
                     {
-                        dx.BaseStream.Position = id + @if + ss + 1;
+                        reader.BaseStream.Position = start + size + textLength + 1;
                         continue;
                     }
 
-                    dx.BaseStream.Position += 8;
-                    string su = ReadFixedString(dx, ss + 1);
+                    reader.BaseStream.Position += 8;
+                    string text = ReadFixedString(reader, textLength + 1);
 
-                    TextProperties sv = Brivelin.CyCore.Application.BaseProps.FindBaseProperties(typeof(BText), 0) as TextProperties;
-                    if (sv == null)
+                    TextProperties properties = Brivelin.CyCore.Application.BaseProps.FindBaseProperties(typeof(BText), 0) as TextProperties;
+                    if (properties == null)
                     {
-                        sv = new TextProperties(typeof(BText), 0);
-                        sv.ReadDefaults(new CyDialogDefaultsEventArgs(sv, false));
+                        properties = new TextProperties(typeof(BText), 0);
+                        properties.ReadDefaults(new CyDialogDefaultsEventArgs(properties, false));
                     }
 
-                    sv.Text = su;
-                    sv.Angle = @in;
-                    sv.TextData.CopyValuesFrom(@is);
-                    sv.CreateFontObject();
+                    properties.Text = text;
+                    properties.Angle = angle;
+                    properties.TextData.CopyValuesFrom(textData);
+                    properties.CreateFontObject();
 
-                    Vector3 sw = new Vector3(@on, st.WorkingPlane.PlanePoint.z);
-                    sw.Translate(Offset);
+                    Vector3 point = new Vector3(position, foil.WorkingPlane.PlanePoint.z);
+                    point.Translate(Offset);
 
-                    BText sx = new BText(@as, null, false, sw, sv);
-                    @as.Insert(sx, st, Document.UndoMode.WithoutUndo);
+                    BText textElement = new BText(document, null, false, point, properties);
+                    document.Insert(textElement, foil, Document.UndoMode.WithoutUndo);
 
-                    dx.BaseStream.Position = id + @if + ss + 1;
+                    reader.BaseStream.Position = start + size + textLength + 1;
                 }
             }
             finally
             {
-                @do.Close();
+                block.Close();
             }
             return true;
         }
