@@ -1342,173 +1342,173 @@ namespace AcpImport
             }
             return dz;
         }
-        void SetStairInput(BaseStairProperties @as, int by, Vector2 @do, Vector2 dx, Vector2 dy, double dz)
+        void SetStairInput(BaseStairProperties properties, int stairType, Vector2 firstPoint, Vector2 secondPoint, Vector2 thirdPoint, double floorLevel)
         {
-            @as.InputPolygon = new Poly3();
+            properties.InputPolygon = new Poly3();
 
-            if (dy.OnLeftSide(@do, dx))
-                @as.InputMode = eStairSide.Right;
+            if (thirdPoint.OnLeftSide(firstPoint, secondPoint))
+                properties.InputMode = eStairSide.Right;
             else
-                @as.InputMode = eStairSide.Left;
+                properties.InputMode = eStairSide.Left;
 
-            if (by == 0 || by == 1)
+            if (stairType == 0 || stairType == 1)
             {
-                @as.StairType = (by == 0) ? eStairType.ByRiserAndTreadCount : eStairType.ByHeightAndGoing;
-                @as.InputPolygon.Points.Add(new Vector3(@do, dz));
-                @as.InputPolygon.Points.Add(new Vector3(dx, dz));
+                properties.StairType = (stairType == 0) ? eStairType.ByRiserAndTreadCount : eStairType.ByHeightAndGoing;
+                properties.InputPolygon.Points.Add(new Vector3(firstPoint, floorLevel));
+                properties.InputPolygon.Points.Add(new Vector3(secondPoint, floorLevel));
             }
-            else if (by == 2 || by == 3)
+            else if (stairType == 2 || stairType == 3)
             {
-                @as.StairType = (by == 2) ? eStairType.WithLanding : eStairType.MultipleLandings;
-                @as.InputPolygon.Points.Add(new Vector3(@do, dz));
-                @as.InputPolygon.Points.Add(new Vector3(dx, dz));
-                @as.InputPolygon.Points.Add(new Vector3(dy, dz));
+                properties.StairType = (stairType == 2) ? eStairType.WithLanding : eStairType.MultipleLandings;
+                properties.InputPolygon.Points.Add(new Vector3(firstPoint, floorLevel));
+                properties.InputPolygon.Points.Add(new Vector3(secondPoint, floorLevel));
+                properties.InputPolygon.Points.Add(new Vector3(thirdPoint, floorLevel));
             }
-            else if (by == 4 || by == 5)
+            else if (stairType == 4 || stairType == 5)
             {
-                @as.StairType = (by == 4) ? eStairType.WithLanding : eStairType.MultipleLandings;
-                @as.InputPolygon.Points.Add(new Vector3(@do, dz));
-                @as.InputPolygon.Points.Add(new Vector3(dx, dz));
-                @as.InputPolygon.Points.Add(new Vector3(dy, dz));
+                properties.StairType = (stairType == 4) ? eStairType.WithLanding : eStairType.MultipleLandings;
+                properties.InputPolygon.Points.Add(new Vector3(firstPoint, floorLevel));
+                properties.InputPolygon.Points.Add(new Vector3(secondPoint, floorLevel));
+                properties.InputPolygon.Points.Add(new Vector3(thirdPoint, floorLevel));
 
-                Vector2 id = @do + (dy - dx);
-                @as.InputPolygon.Points.Add(new Vector3(id, dz));
+                Vector2 fourthPoint = firstPoint + (thirdPoint - secondPoint);
+                properties.InputPolygon.Points.Add(new Vector3(fourthPoint, floorLevel));
 
-                @as.MinDistanceToNextLanding = dx.GetDistanceTo(dy);
+                properties.MinDistanceToNextLanding = secondPoint.GetDistanceTo(thirdPoint);
             }
-            else if (by == 6 || by == 7)
+            else if (stairType == 6 || stairType == 7)
             {
-                @as.StairType = (by == 6) ? eStairType.ByRiserAndTreadCount : eStairType.ByHeightAndGoing;
-                @as.InputPolygon.Points.Add(new Vector3(@do, dz));
-                @as.InputPolygon.Points.Add(new Vector3(dx, dz));
-                @as.InputPolygon.Points.Add(new Vector3(dy, dz));
+                properties.StairType = (stairType == 6) ? eStairType.ByRiserAndTreadCount : eStairType.ByHeightAndGoing;
+                properties.InputPolygon.Points.Add(new Vector3(firstPoint, floorLevel));
+                properties.InputPolygon.Points.Add(new Vector3(secondPoint, floorLevel));
+                properties.InputPolygon.Points.Add(new Vector3(thirdPoint, floorLevel));
             }
-            else if (by == 8 || by == 9)
+            else if (stairType == 8 || stairType == 9)
             {
-                @as.StairType = (by == 8) ? eStairType.ByRiserAndTreadCount : eStairType.ByHeightAndGoing;
-                Vector2 @if = @do + (dy - dx);
-                double @in = (@do - @if).Angle;
-                double @is = @if.GetDistanceTo(@do);
-                double on = @if.GetDistanceTo(dy);
-                double or = Util.Abs(Util.Cos(@in) * @is + Util.Sin(@in) * on);
-                double ss = Util.Abs(Util.Cos(@in) * on + Util.Sin(@in) * @is);
-                Arc2 st = new Arc2(@if, or, ss, @do, dy);
-                Poly2 su = st.Discretize(false);
-                foreach (Vector2 sv in su.Points)
-                    @as.InputPolygon.Points.Add(new Vector3(sv, dz));
+                properties.StairType = (stairType == 8) ? eStairType.ByRiserAndTreadCount : eStairType.ByHeightAndGoing;
+                Vector2 center = firstPoint + (thirdPoint - secondPoint);
+                double angle = (firstPoint - center).Angle;
+                double firstDistance = center.GetDistanceTo(firstPoint);
+                double thirdDistance = center.GetDistanceTo(thirdPoint);
+                double radiusX = Util.Abs(Util.Cos(angle) * firstDistance + Util.Sin(angle) * thirdDistance);
+                double radiusY = Util.Abs(Util.Cos(angle) * thirdDistance + Util.Sin(angle) * firstDistance);
+                Arc2 arc = new Arc2(center, radiusX, radiusY, firstPoint, thirdPoint);
+                Poly2 polygon = arc.Discretize(false);
+                foreach (Vector2 point in polygon.Points)
+                    properties.InputPolygon.Points.Add(new Vector3(point, floorLevel));
             }
-            else if (by == 10 || by == 11)
+            else if (stairType == 10 || stairType == 11)
             {
-                @as.StairType = (by == 10) ? eStairType.ByRiserAndTreadCount : eStairType.ByHeightAndGoing;
-                @as.InputPolygon.Points.Add(new Vector3(@do, dz));
-                @as.InputPolygon.Points.Add(new Vector3(dx, dz));
-                @as.InputPolygon.Points.Add(new Vector3(dy, dz));
-                Vector2 sw = @do + (dy - dx);
-                @as.InputPolygon.Points.Add(new Vector3(sw, dz));
+                properties.StairType = (stairType == 10) ? eStairType.ByRiserAndTreadCount : eStairType.ByHeightAndGoing;
+                properties.InputPolygon.Points.Add(new Vector3(firstPoint, floorLevel));
+                properties.InputPolygon.Points.Add(new Vector3(secondPoint, floorLevel));
+                properties.InputPolygon.Points.Add(new Vector3(thirdPoint, floorLevel));
+                Vector2 fourthPoint = firstPoint + (thirdPoint - secondPoint);
+                properties.InputPolygon.Points.Add(new Vector3(fourthPoint, floorLevel));
             }
-            else if (by == 14 || by == 15)
+            else if (stairType == 14 || stairType == 15)
             {
-                @as.StairType = (by == 14) ? eStairType.ByRiserAndTreadCount : eStairType.ByHeightAndGoing;
-                @as.InputPolygon.Points.Add(new Vector3(@do, dz));
+                properties.StairType = (stairType == 14) ? eStairType.ByRiserAndTreadCount : eStairType.ByHeightAndGoing;
+                properties.InputPolygon.Points.Add(new Vector3(firstPoint, floorLevel));
             }
 
-            @as.InputPolygon.Translate(Offset);
+            properties.InputPolygon.Translate(Offset);
         }
-        static List<int> ReadIntList(BinaryReader @as)
+        static List<int> ReadIntList(BinaryReader reader)
         {
-            if (@as == null)
+            if (reader == null)
                 return null;
 
-            @as.ReadInt32();
-            @as.ReadInt32();
-            int by = @as.ReadInt32();
-            long dy = (@as.BaseStream.Length - @as.BaseStream.Position) / sizeof(int);
-            List<int> @do = new List<int>((int)Math.Max(0, Math.Min(by, dy)));
-            for (int dx = 0; dx < by; dx++)
-                @do.Add(@as.ReadInt32());
+            reader.ReadInt32();
+            reader.ReadInt32();
+            int count = reader.ReadInt32();
+            long remaining = (reader.BaseStream.Length - reader.BaseStream.Position) / sizeof(int);
+            List<int> values = new List<int>((int)Math.Max(0, Math.Min(count, remaining)));
+            for (int index = 0; index < count; index++)
+                values.Add(reader.ReadInt32());
 
-            return @do;
+            return values;
         }
-        static void AddOpeningTags(BaseOpening @as, List<int> by)
+        static void AddOpeningTags(BaseOpening opening, List<int> materials)
         {
-            if (@as == null || by == null || by.Count == 0)
+            if (opening == null || materials == null || materials.Count == 0)
                 return;
 
-            ObjectTagList @do = @as.Tag as ObjectTagList;
-            if (@do == null)
+            ObjectTagList tags = opening.Tag as ObjectTagList;
+            if (tags == null)
             {
-                @do = new ObjectTagList(by.Count);
-                @as.Tag = @do;
+                tags = new ObjectTagList(materials.Count);
+                opening.Tag = tags;
             }
 
-            int dx = 1;
-            int dy = 2;
+            int sillEdge0MaterialIndex = 1;
+            int sillEdge1MaterialIndex = 2;
 
-            BaseOpeningObject dz = @as as BaseOpeningObject;
-            if (dz != null)
+            BaseOpeningObject openingObject = opening as BaseOpeningObject;
+            if (openingObject != null)
             {
-                PropertyTag id = new PropertyTag();
-                id.PropertyIndex = 0;
-                id.MaterialId = by[0];
-                @do.Add(id);
-                dy = 3;
+                PropertyTag objectTag = new PropertyTag();
+                objectTag.PropertyIndex = 0;
+                objectTag.MaterialId = materials[0];
+                tags.Add(objectTag);
+                sillEdge1MaterialIndex = 3;
             }
 
-            BaseOpeningConstruction @if = @as as BaseOpeningConstruction;
-            if (@if != null)
+            BaseOpeningConstruction openingConstruction = opening as BaseOpeningConstruction;
+            if (openingConstruction != null)
             {
-                PropertyTag @in = new PropertyTag();
-                @in.PropertyIndex = 0;
-                @in.EdgeIndex = 0;
-                @in.MaterialId = by[0];
-                @do.Add(@in);
+                PropertyTag constructionEdge0Tag = new PropertyTag();
+                constructionEdge0Tag.PropertyIndex = 0;
+                constructionEdge0Tag.EdgeIndex = 0;
+                constructionEdge0Tag.MaterialId = materials[0];
+                tags.Add(constructionEdge0Tag);
             }
 
-            SillProperties @is = @as.Properties.GetTypedObject(typeof(SillProperties)) as SillProperties;
-            if (@is != null && dx < by.Count)
+            SillProperties sillProperties = opening.Properties.GetTypedObject(typeof(SillProperties)) as SillProperties;
+            if (sillProperties != null && sillEdge0MaterialIndex < materials.Count)
             {
-                PropertyTag on = new PropertyTag();
-                on.PropertyIndex = @as.Properties.IndexOf(@is);
-                on.EdgeIndex = 0;
-                on.MaterialId = by[dx];
-                @do.Add(on);
+                PropertyTag sillEdge0Tag = new PropertyTag();
+                sillEdge0Tag.PropertyIndex = opening.Properties.IndexOf(sillProperties);
+                sillEdge0Tag.EdgeIndex = 0;
+                sillEdge0Tag.MaterialId = materials[sillEdge0MaterialIndex];
+                tags.Add(sillEdge0Tag);
             }
 
-            if (@is != null && dy < by.Count)
+            if (sillProperties != null && sillEdge1MaterialIndex < materials.Count)
             {
-                PropertyTag or = new PropertyTag();
-                or.PropertyIndex = @as.Properties.IndexOf(@is);
-                or.EdgeIndex = 1;
-                or.MaterialId = by[dy];
-                @do.Add(or);
+                PropertyTag sillEdge1Tag = new PropertyTag();
+                sillEdge1Tag.PropertyIndex = opening.Properties.IndexOf(sillProperties);
+                sillEdge1Tag.EdgeIndex = 1;
+                sillEdge1Tag.MaterialId = materials[sillEdge1MaterialIndex];
+                tags.Add(sillEdge1Tag);
             }
         }
-        static BRoom FindRoom(BFoil @as, int by)
+        static BRoom FindRoom(BFoil foil, int roomId)
         {
-            if (@as == null)
+            if (foil == null)
                 return null;
 
-            foreach (IBaseObject @do in @as.BaseObjectList)
+            foreach (IBaseObject baseObject in foil.BaseObjectList)
             {
-                BaseWall dx = @do as BaseWall;
-                if (dx == null)
+                BaseWall wall = baseObject as BaseWall;
+                if (wall == null)
                     continue;
 
-                ObjectTagList dy = dx.Tag as ObjectTagList;
-                if (dy == null)
+                ObjectTagList tags = wall.Tag as ObjectTagList;
+                if (tags == null)
                     continue;
 
-                foreach (TagBase dz in dy)
+                foreach (TagBase tag in tags)
                 {
-                    RoomWallLink id = dz as RoomWallLink;
-                    if (id != null && id.RoomId == by && id.IsLinkedTo(dx))
+                    RoomWallLink link = tag as RoomWallLink;
+                    if (link != null && link.RoomId == roomId && link.IsLinkedTo(wall))
                     {
-                        WallSegment @if = id.GetSegment(dx);
-                        if (@if != null && @if.IsInside)
+                        WallSegment segment = link.GetSegment(wall);
+                        if (segment != null && segment.IsInside)
                         {
-                            BRoom @in = @if.Reference as BRoom;
-                            if (@in != null)
-                                return @in;
+                            BRoom room = segment.Reference as BRoom;
+                            if (room != null)
+                                return room;
                         }
                     }
                 }
@@ -1516,346 +1516,346 @@ namespace AcpImport
 
             return null;
         }
-        static double AddFloorHeight(BStory @as, double by)
+        static double AddFloorHeight(BStory story, double height)
         {
-            if (@as == null || @as.Props == null)
-                return by;
+            if (story == null || story.Props == null)
+                return height;
 
-            return by + @as.Props.FloorHeightPreset;
+            return height + story.Props.FloorHeightPreset;
         }
-        void SetupConstruction(Construction @as, double by, double @do, double dx, double dy)
+        void SetupConstruction(Construction construction, double width, double height, double archRiseTop, double archRiseBottom)
         {
-            if (@as == null)
+            if (construction == null)
                 return;
 
-            @as.Clear(false);
-            @as.Raster.FieldsX.Clear();
-            @as.Raster.FieldsX.Add(1);
-            @as.Raster.FieldsY.Clear();
-            @as.Raster.FieldsY.Add(1);
+            construction.Clear(false);
+            construction.Raster.FieldsX.Clear();
+            construction.Raster.FieldsX.Add(1);
+            construction.Raster.FieldsY.Clear();
+            construction.Raster.FieldsY.Add(1);
 
-            Casement dz;
-            if (Util.NearZero(dx) && Util.NearZero(dy))
-                dz = new CasementRectangle(@as);
+            Casement casement;
+            if (Util.NearZero(archRiseTop) && Util.NearZero(archRiseBottom))
+                casement = new CasementRectangle(construction);
             else
             {
-                CasementArch id = new CasementArch(@as, ArchType.Regular);
-                id.ArchRiseTop = dx;
-                id.ArchRiseBottom = dy;
-                dz = id;
+                CasementArch arch = new CasementArch(construction, ArchType.Regular);
+                arch.ArchRiseTop = archRiseTop;
+                arch.ArchRiseBottom = archRiseBottom;
+                casement = arch;
             }
-            dz.DepthOffset = -0.02;
-            dz.Overlap = 0.01;
-            @as.Casements.Add(dz);
+            casement.DepthOffset = -0.02;
+            casement.Overlap = 0.01;
+            construction.Casements.Add(casement);
 
-            @as.Width = by;
-            @as.Height = @do;
-            @as.ValidateElementNames();
+            construction.Width = width;
+            construction.Height = height;
+            construction.ValidateElementNames();
         }
-        static void AddStairTags(BaseStair @as, List<int> by)
+        static void AddStairTags(BaseStair stair, List<int> materials)
         {
-            if (@as == null)
+            if (stair == null)
                 return;
 
-            ObjectTagList @do = @as.Tag as ObjectTagList;
-            if (@do == null)
+            ObjectTagList tags = stair.Tag as ObjectTagList;
+            if (tags == null)
             {
-                @do = new ObjectTagList(5);
-                @as.Tag = @do;
+                tags = new ObjectTagList(5);
+                stair.Tag = tags;
             }
 
-            if (by.Count == 3)
+            if (materials.Count == 3)
             {
-                PropertyTag dx = new PropertyTag();
-                dx.PropertyIndex = 0;
-                dx.EdgeIndex = 0;
-                dx.MaterialId = by[0];
-                @do.Add(dx);
+                PropertyTag edge0Tag = new PropertyTag();
+                edge0Tag.PropertyIndex = 0;
+                edge0Tag.EdgeIndex = 0;
+                edge0Tag.MaterialId = materials[0];
+                tags.Add(edge0Tag);
 
-                PropertyTag dy = new PropertyTag();
-                dy.PropertyIndex = 0;
-                dy.EdgeIndex = 1;
-                dy.MaterialId = by[0];
-                @do.Add(dy);
+                PropertyTag edge1Tag = new PropertyTag();
+                edge1Tag.PropertyIndex = 0;
+                edge1Tag.EdgeIndex = 1;
+                edge1Tag.MaterialId = materials[0];
+                tags.Add(edge1Tag);
 
-                PropertyTag dz = new PropertyTag();
-                dz.PropertyIndex = 0;
-                dz.EdgeIndex = 2;
-                dz.MaterialId = by[2];
-                @do.Add(dz);
+                PropertyTag edge2Tag = new PropertyTag();
+                edge2Tag.PropertyIndex = 0;
+                edge2Tag.EdgeIndex = 2;
+                edge2Tag.MaterialId = materials[2];
+                tags.Add(edge2Tag);
 
-                PropertyTag id = new PropertyTag();
-                id.PropertyIndex = 0;
-                id.EdgeIndex = 4;
-                id.MaterialId = by[1];
-                @do.Add(id);
+                PropertyTag edge4Tag = new PropertyTag();
+                edge4Tag.PropertyIndex = 0;
+                edge4Tag.EdgeIndex = 4;
+                edge4Tag.MaterialId = materials[1];
+                tags.Add(edge4Tag);
 
-                PropertyTag @if = new PropertyTag();
-                @if.PropertyIndex = 0;
-                @if.EdgeIndex = 5;
-                @if.MaterialId = by[0];
-                @do.Add(@if);
+                PropertyTag edge5Tag = new PropertyTag();
+                edge5Tag.PropertyIndex = 0;
+                edge5Tag.EdgeIndex = 5;
+                edge5Tag.MaterialId = materials[0];
+                tags.Add(edge5Tag);
             }
-            else if (by.Count == 4)
+            else if (materials.Count == 4)
             {
-                PropertyTag @in = new PropertyTag();
-                @in.PropertyIndex = 0;
-                @in.EdgeIndex = 0;
-                @in.MaterialId = by[0];
-                @do.Add(@in);
+                PropertyTag edge0Tag = new PropertyTag();
+                edge0Tag.PropertyIndex = 0;
+                edge0Tag.EdgeIndex = 0;
+                edge0Tag.MaterialId = materials[0];
+                tags.Add(edge0Tag);
 
-                PropertyTag @is = new PropertyTag();
-                @is.PropertyIndex = 0;
-                @is.EdgeIndex = 1;
-                @is.MaterialId = by[2];
-                @do.Add(@is);
+                PropertyTag edge1Tag = new PropertyTag();
+                edge1Tag.PropertyIndex = 0;
+                edge1Tag.EdgeIndex = 1;
+                edge1Tag.MaterialId = materials[2];
+                tags.Add(edge1Tag);
 
-                PropertyTag on = new PropertyTag();
-                on.PropertyIndex = 0;
-                on.EdgeIndex = 2;
-                on.MaterialId = by[2];
-                @do.Add(on);
+                PropertyTag edge2Tag = new PropertyTag();
+                edge2Tag.PropertyIndex = 0;
+                edge2Tag.EdgeIndex = 2;
+                edge2Tag.MaterialId = materials[2];
+                tags.Add(edge2Tag);
 
-                PropertyTag or = new PropertyTag();
-                or.PropertyIndex = 0;
-                or.EdgeIndex = 3;
-                or.MaterialId = by[3];
-                @do.Add(or);
+                PropertyTag edge3Tag = new PropertyTag();
+                edge3Tag.PropertyIndex = 0;
+                edge3Tag.EdgeIndex = 3;
+                edge3Tag.MaterialId = materials[3];
+                tags.Add(edge3Tag);
 
-                PropertyTag ss = new PropertyTag();
-                ss.PropertyIndex = 0;
-                ss.EdgeIndex = 6;
-                ss.MaterialId = by[1];
-                @do.Add(ss);
+                PropertyTag edge6Tag = new PropertyTag();
+                edge6Tag.PropertyIndex = 0;
+                edge6Tag.EdgeIndex = 6;
+                edge6Tag.MaterialId = materials[1];
+                tags.Add(edge6Tag);
             }
         }
-        static void ReadStairProperties(BaseStairProperties @as, int by, BinaryReader @do)
+        static void ReadStairProperties(BaseStairProperties properties, int stairType, BinaryReader reader)
         {
-            @do.ReadDouble(); @do.ReadDouble();
-            double dx = @do.ReadDouble(); @do.ReadDouble(); @do.ReadDouble();
-            double dy = @do.ReadDouble(); double dz = @do.ReadDouble(); double id = @do.ReadDouble();
-            @do.ReadDouble();
-            @do.ReadSingle(); @do.ReadSingle(); @do.ReadSingle(); @do.ReadSingle();
-            @do.ReadInt32(); @do.ReadSingle(); @do.ReadSingle(); @do.ReadInt32();
+            reader.ReadDouble(); reader.ReadDouble();
+            double straightStairWidth = reader.ReadDouble(); reader.ReadDouble(); reader.ReadDouble();
+            double stairWidth = reader.ReadDouble(); double levelStart = reader.ReadDouble(); double levelEnd = reader.ReadDouble();
+            reader.ReadDouble();
+            reader.ReadSingle(); reader.ReadSingle(); reader.ReadSingle(); reader.ReadSingle();
+            reader.ReadInt32(); reader.ReadSingle(); reader.ReadSingle(); reader.ReadInt32();
 
-            if (by == 0 || by == 1)
-                @as.StairWidth = Util.Round(0.01f * dx);
+            if (stairType == 0 || stairType == 1)
+                properties.StairWidth = Util.Round(0.01f * straightStairWidth);
             else
-                @as.StairWidth = Util.Round(0.01f * dy);
+                properties.StairWidth = Util.Round(0.01f * stairWidth);
 
-            @as.LevelChangeable = false;
-            @as.LevelStart = Util.Round(0.01f * dz);
-            @as.LevelEnd = Util.Round(0.01f * id);
+            properties.LevelChangeable = false;
+            properties.LevelStart = Util.Round(0.01f * levelStart);
+            properties.LevelEnd = Util.Round(0.01f * levelEnd);
 
-            SkipBytes(@do, 32);
+            SkipBytes(reader, 32);
 
-            SkipDoubles(@do, 5);
+            SkipDoubles(reader, 5);
 
-            int @if = @do.ReadInt32();
-            @do.ReadInt32(); @do.ReadInt32();
-            if ((@if & 8) == 8)
-                @as.ReplacementViewType = eReplacementViewType.Rectangular;
-            else if ((@if & 16) == 16)
-                @as.ReplacementViewType = eReplacementViewType.LeftDiagonal;
-            else if ((@if & 32) == 32)
-                @as.ReplacementViewType = eReplacementViewType.RightDiagonal;
+            int flags = reader.ReadInt32();
+            reader.ReadInt32(); reader.ReadInt32();
+            if ((flags & 8) == 8)
+                properties.ReplacementViewType = eReplacementViewType.Rectangular;
+            else if ((flags & 16) == 16)
+                properties.ReplacementViewType = eReplacementViewType.LeftDiagonal;
+            else if ((flags & 32) == 32)
+                properties.ReplacementViewType = eReplacementViewType.RightDiagonal;
             else
-                @as.ReplacementViewType = eReplacementViewType.Crossing;
+                properties.ReplacementViewType = eReplacementViewType.Crossing;
 
-            @do.BaseStream.Position += 4;
+            reader.BaseStream.Position += 4;
 
-            ReadStairPolygon(@do, by, @as);
+            ReadStairPolygon(reader, stairType, properties);
 
-            @as.HandrailLeft.CreateHandrail = (@do.ReadInt32() > 0);
-            @do.BaseStream.Position += 0x114;
-            @as.HandrailRight.CreateHandrail = (@do.ReadInt32() > 0);
-            @do.BaseStream.Position += 0x114;
+            properties.HandrailLeft.CreateHandrail = (reader.ReadInt32() > 0);
+            reader.BaseStream.Position += 0x114;
+            properties.HandrailRight.CreateHandrail = (reader.ReadInt32() > 0);
+            reader.BaseStream.Position += 0x114;
         }
-        static void ReadStairPolygon(BinaryReader @as, int by, BaseStairProperties @do)
+        static void ReadStairPolygon(BinaryReader reader, int stairType, BaseStairProperties properties)
         {
-            if (by == 14 || by == 15)
+            if (stairType == 14 || stairType == 15)
             {
-                double dx = @do.InputPolygon.Points[0].x;
-                double dy = @do.InputPolygon.Points[0].y;
+                double originX = properties.InputPolygon.Points[0].x;
+                double originY = properties.InputPolygon.Points[0].y;
 
-                int dz = @as.ReadInt32();
-                @do.InputPolygon.Points.Clear();
+                int pointCount = reader.ReadInt32();
+                properties.InputPolygon.Points.Clear();
 
-                int id;
-                for (id = 0; id < dz && id < 30; id++)
-                    @do.InputPolygon.Points.Add(new Vector3());
+                int pointIndex;
+                for (pointIndex = 0; pointIndex < pointCount && pointIndex < 30; pointIndex++)
+                    properties.InputPolygon.Points.Add(new Vector3());
 
-                int @if;
-                for (@if = 0; @if < 30; @if++)
+                int xIndex;
+                for (xIndex = 0; xIndex < 30; xIndex++)
                 {
-                    if (@if < dz)
-                        @do.InputPolygon.Points[@if].x = dx + Util.Round(0.01f * @as.ReadSingle());
+                    if (xIndex < pointCount)
+                        properties.InputPolygon.Points[xIndex].x = originX + Util.Round(0.01f * reader.ReadSingle());
                     else
-                        SkipFloats(@as, 1);
+                        SkipFloats(reader, 1);
                 }
-                int @in;
-                for (@in = 0; @in < 30; @in++)
+                int yIndex;
+                for (yIndex = 0; yIndex < 30; yIndex++)
                 {
-                    if (@in < dz)
-                        @do.InputPolygon.Points[@in].y = dy + Util.Round(0.01f * @as.ReadSingle());
+                    if (yIndex < pointCount)
+                        properties.InputPolygon.Points[yIndex].y = originY + Util.Round(0.01f * reader.ReadSingle());
                     else
-                        SkipFloats(@as, 1);
+                        SkipFloats(reader, 1);
                 }
-                SkipBytes(@as, 24);
+                SkipBytes(reader, 24);
 
-                int @is = @as.ReadInt32();
-                if (@is == 0)
-                    @do.InputMode = eStairSide.Left;
-                else if (@is == 1)
-                    @do.InputMode = eStairSide.Straight;
-                else if (@is == 2)
-                    @do.InputMode = eStairSide.Right;
+                int inputMode = reader.ReadInt32();
+                if (inputMode == 0)
+                    properties.InputMode = eStairSide.Left;
+                else if (inputMode == 1)
+                    properties.InputMode = eStairSide.Straight;
+                else if (inputMode == 2)
+                    properties.InputMode = eStairSide.Right;
 
-                SkipBytes(@as, 128);
+                SkipBytes(reader, 128);
             }
             else
-                SkipDoubles(@as, 50);
+                SkipDoubles(reader, 50);
         }
-        static RoofData ReadRoofData(BinaryReader @as)
+        static RoofData ReadRoofData(BinaryReader reader)
         {
-            RoofData by = new RoofData();
+            RoofData data = new RoofData();
 
-            @as.ReadChars(12);
+            reader.ReadChars(12);
 
-            ReadRoofBaseData(@as, by);
+            ReadRoofBaseData(reader, data);
 
-            @as.ReadInt32();
-            @as.BaseStream.Position += 400;
-            @as.BaseStream.Position += 4;
-            int @do = @as.ReadInt32();
-            @as.BaseStream.Position += 84;
-            for (int dx = 0; dx < @do; dx++)
-                ReadRoofEdge(@as, by, dx);
+            reader.ReadInt32();
+            reader.BaseStream.Position += 400;
+            reader.BaseStream.Position += 4;
+            int edgeCount = reader.ReadInt32();
+            reader.BaseStream.Position += 84;
+            for (int index = 0; index < edgeCount; index++)
+                ReadRoofEdge(reader, data, index);
 
-            by.Finish();
-            return by;
+            data.Finish();
+            return data;
         }
-        static void ReadRoofBaseData(BinaryReader @as, RoofData by)
+        static void ReadRoofBaseData(BinaryReader reader, RoofData data)
         {
-            @as.ReadInt32();
-            @as.BaseStream.Position += 4;
-            @as.ReadDouble(); @as.ReadDouble(); @as.ReadDouble(); @as.ReadDouble(); @as.ReadDouble(); @as.ReadDouble();
-            double @do = @as.ReadDouble();
-            double dx = @as.ReadDouble();
-            @as.ReadDouble(); @as.ReadDouble(); @as.ReadDouble(); @as.ReadDouble(); @as.ReadDouble();
-            @as.ReadDouble();
-            SkipDoubles(@as, 7);
-            @as.ReadDouble(); @as.ReadDouble(); @as.ReadDouble(); @as.ReadDouble(); @as.ReadDouble(); @as.ReadDouble(); @as.ReadDouble(); @as.ReadDouble(); @as.ReadDouble();
-            @as.ReadDouble();
-            SkipBytes(@as, 464);
+            reader.ReadInt32();
+            reader.BaseStream.Position += 4;
+            reader.ReadDouble(); reader.ReadDouble(); reader.ReadDouble(); reader.ReadDouble(); reader.ReadDouble(); reader.ReadDouble();
+            double height = reader.ReadDouble();
+            double overhang = reader.ReadDouble();
+            reader.ReadDouble(); reader.ReadDouble(); reader.ReadDouble(); reader.ReadDouble(); reader.ReadDouble();
+            reader.ReadDouble();
+            SkipDoubles(reader, 7);
+            reader.ReadDouble(); reader.ReadDouble(); reader.ReadDouble(); reader.ReadDouble(); reader.ReadDouble(); reader.ReadDouble(); reader.ReadDouble(); reader.ReadDouble(); reader.ReadDouble();
+            reader.ReadDouble();
+            SkipBytes(reader, 464);
 
-            by.Overhang = Util.Round(0.01 * dx);
-            by.Height = Util.Round(0.01 * @do);
+            data.Overhang = Util.Round(0.01 * overhang);
+            data.Height = Util.Round(0.01 * height);
         }
-        static void AddRoofTags(BaseRoof @as, List<int> by)
+        static void AddRoofTags(BaseRoof roof, List<int> materials)
         {
-            if (@as == null || by == null || by.Count == 0)
+            if (roof == null || materials == null || materials.Count == 0)
                 return;
 
-            ObjectTagList @do = @as.Tag as ObjectTagList;
-            if (@do == null)
+            ObjectTagList tags = roof.Tag as ObjectTagList;
+            if (tags == null)
             {
-                @do = new ObjectTagList(8);
-                @as.Tag = @do;
+                tags = new ObjectTagList(8);
+                roof.Tag = tags;
             }
 
-            if (by.Count > 3)
+            if (materials.Count > 3)
             {
-                PropertyTag dx = new PropertyTag();
-                dx.PropertyIndex = 0;
-                dx.EdgeIndex = 0;
-                dx.MaterialId = by[3];
-                @do.Add(dx);
+                PropertyTag edge0Tag = new PropertyTag();
+                edge0Tag.PropertyIndex = 0;
+                edge0Tag.EdgeIndex = 0;
+                edge0Tag.MaterialId = materials[3];
+                tags.Add(edge0Tag);
             }
 
-            PropertyTag dy = new PropertyTag();
-            dy.PropertyIndex = 0;
-            dy.EdgeIndex = 1;
-            dy.MaterialId = by[0];
-            @do.Add(dy);
+            PropertyTag edge1Tag = new PropertyTag();
+            edge1Tag.PropertyIndex = 0;
+            edge1Tag.EdgeIndex = 1;
+            edge1Tag.MaterialId = materials[0];
+            tags.Add(edge1Tag);
 
-            if (by.Count > 3)
+            if (materials.Count > 3)
             {
-                PropertyTag dz = new PropertyTag();
-                dz.PropertyIndex = 0;
-                dz.EdgeIndex = 4;
-                dz.MaterialId = by[3];
-                @do.Add(dz);
+                PropertyTag edge4Tag = new PropertyTag();
+                edge4Tag.PropertyIndex = 0;
+                edge4Tag.EdgeIndex = 4;
+                edge4Tag.MaterialId = materials[3];
+                tags.Add(edge4Tag);
             }
 
-            if (by.Count > 2)
+            if (materials.Count > 2)
             {
-                PropertyTag id = new PropertyTag();
-                id.PropertyIndex = 0;
-                id.EdgeIndex = 5;
-                id.MaterialId = by[2];
-                @do.Add(id);
+                PropertyTag edge5Tag = new PropertyTag();
+                edge5Tag.PropertyIndex = 0;
+                edge5Tag.EdgeIndex = 5;
+                edge5Tag.MaterialId = materials[2];
+                tags.Add(edge5Tag);
             }
 
-            if (by.Count > 3)
+            if (materials.Count > 3)
             {
-                PropertyTag @if = new PropertyTag();
-                @if.PropertyIndex = 0;
-                @if.EdgeIndex = 7;
-                @if.MaterialId = by[3];
-                @do.Add(@if);
+                PropertyTag edge7Tag = new PropertyTag();
+                edge7Tag.PropertyIndex = 0;
+                edge7Tag.EdgeIndex = 7;
+                edge7Tag.MaterialId = materials[3];
+                tags.Add(edge7Tag);
             }
 
-            if (by.Count > 3)
+            if (materials.Count > 3)
             {
-                PropertyTag @in = new PropertyTag();
-                @in.PropertyIndex = 0;
-                @in.EdgeIndex = 8;
-                @in.MaterialId = by[3];
-                @do.Add(@in);
+                PropertyTag edge8Tag = new PropertyTag();
+                edge8Tag.PropertyIndex = 0;
+                edge8Tag.EdgeIndex = 8;
+                edge8Tag.MaterialId = materials[3];
+                tags.Add(edge8Tag);
             }
 
-            PropertyTag @is = new PropertyTag();
-            @is.PropertyIndex = 0;
-            @is.EdgeIndex = 9;
-            @is.MaterialId = by[0];
-            @do.Add(@is);
+            PropertyTag edge9Tag = new PropertyTag();
+            edge9Tag.PropertyIndex = 0;
+            edge9Tag.EdgeIndex = 9;
+            edge9Tag.MaterialId = materials[0];
+            tags.Add(edge9Tag);
 
-            PropertyTag on = new PropertyTag();
-            on.PropertyIndex = 0;
-            on.EdgeIndex = 11;
-            on.MaterialId = by[0];
-            @do.Add(on);
+            PropertyTag edge11Tag = new PropertyTag();
+            edge11Tag.PropertyIndex = 0;
+            edge11Tag.EdgeIndex = 11;
+            edge11Tag.MaterialId = materials[0];
+            tags.Add(edge11Tag);
         }
-        static void AddDormerTags(BaseDormer @as, List<int> by)
+        static void AddDormerTags(BaseDormer dormer, List<int> materials)
         {
-            if (@as == null || by == null || by.Count == 0)
+            if (dormer == null || materials == null || materials.Count == 0)
                 return;
 
-            ObjectTagList @do = @as.Tag as ObjectTagList;
-            if (@do == null)
+            ObjectTagList tags = dormer.Tag as ObjectTagList;
+            if (tags == null)
             {
-                @do = new ObjectTagList(3);
-                @as.Tag = @do;
+                tags = new ObjectTagList(3);
+                dormer.Tag = tags;
             }
 
-            PropertyTag dx = new PropertyTag();
-            dx.PropertyIndex = 0;
-            dx.EdgeIndex = 1;
-            dx.MaterialId = by[0];
-            @do.Add(dx);
+            PropertyTag edge1Tag = new PropertyTag();
+            edge1Tag.PropertyIndex = 0;
+            edge1Tag.EdgeIndex = 1;
+            edge1Tag.MaterialId = materials[0];
+            tags.Add(edge1Tag);
 
-            PropertyTag dy = new PropertyTag();
-            dy.PropertyIndex = 0;
-            dy.EdgeIndex = 9;
-            dy.MaterialId = by[0];
-            @do.Add(dy);
+            PropertyTag edge9Tag = new PropertyTag();
+            edge9Tag.PropertyIndex = 0;
+            edge9Tag.EdgeIndex = 9;
+            edge9Tag.MaterialId = materials[0];
+            tags.Add(edge9Tag);
 
-            PropertyTag dz = new PropertyTag();
-            dz.PropertyIndex = 0;
-            dz.EdgeIndex = 11;
-            dz.MaterialId = by[0];
-            @do.Add(dz);
+            PropertyTag edge11Tag = new PropertyTag();
+            edge11Tag.PropertyIndex = 0;
+            edge11Tag.EdgeIndex = 11;
+            edge11Tag.MaterialId = materials[0];
+            tags.Add(edge11Tag);
         }
     }
 }
