@@ -679,47 +679,46 @@ namespace AcpImport
             }
             return true;
         }
-        internal bool ImportOpenings(Document @as, int by, uint @do)
+        internal bool ImportOpenings(Document document, int storyIndex, uint chunkBase)
         {
-            if (@as == null || context == null)
+            if (document == null || context == null)
                 return false;
 
-            uint dx = @do + (uint)(by * 0x10);
-            RecordBlock dy = GetBlock(dx);
-            if (dy == null)
+            uint chunkId = chunkBase + (uint)(storyIndex * 0x10);
+            RecordBlock block = GetBlock(chunkId);
+            if (block == null)
                 return true;
 
-            BinaryReader dz = dy.OpenReader();
+            BinaryReader reader = block.OpenReader();
             try
             {
-                dz.BaseStream.Position = 0x8;
-                int id = dz.ReadInt32();
-                for (int @if = 0; @if < id; @if++)
+                reader.BaseStream.Position = 0x8;
+                int count = reader.ReadInt32();
+                for (int index = 0; index < count; index++)
                 {
-                    long @in = dz.BaseStream.Position;
-                    int @is = dz.ReadInt32();
-                    dz.ReadInt32();
-                    if (!IsValidRecordSize(@is, @do))
+                    long start = reader.BaseStream.Position;
+                    int size = reader.ReadInt32();
+                    reader.ReadInt32();
+                    if (!IsValidRecordSize(size, chunkBase))
                     {
-                        @is = SearchValidRecordSize(dz, @in, @do);
-                        if (@is < 0)
+                        size = SearchValidRecordSize(reader, start, chunkBase);
+                        if (size < 0)
                             break;
-                        dz.ReadInt32();
+                        reader.ReadInt32();
                     }
 
-                    int on = dz.ReadInt32();
-                    int or = on;
-                    switch (or)
+                    int openingType = reader.ReadInt32();
+                    switch (openingType)
                     {
-                        default: context.AddWarning(string.Format(ResourceHelper.GetString("strWarningUnknownOpening"), on)); continue;
-                        case 2: ImportWindow(@as, null, dz); continue;
-                        case 3: this.ImportDoor(@as, dz); continue;
+                        default: context.AddWarning(string.Format(ResourceHelper.GetString("strWarningUnknownOpening"), openingType)); continue;
+                        case 2: ImportWindow(document, null, reader); continue;
+                        case 3: this.ImportDoor(document, reader); continue;
                     }
                 }
             }
             finally
             {
-                dy.Close();
+                block.Close();
             }
             return true;
         }
@@ -728,36 +727,36 @@ namespace AcpImport
             if (context == null)
                 return false;
 
-            RecordBlock @as = GetBlock(LibraryChunk);
-            if (@as == null)
+            RecordBlock block = GetBlock(LibraryChunk);
+            if (block == null)
                 return false;
 
             context.Textures.Clear();
-            BinaryReader by = @as.OpenReader();
+            BinaryReader reader = block.OpenReader();
             try
             {
-                by.BaseStream.Position = 0x8;
-                int @do = by.ReadInt32();
-                for (int dx = 0; dx < @do; dx++)
+                reader.BaseStream.Position = 0x8;
+                int count = reader.ReadInt32();
+                for (int index = 0; index < count; index++)
                 {
-                    long dy = by.BaseStream.Position;
-                    int dz = @by.ReadInt32();
-                    long id = dy + dz;
+                    long start = reader.BaseStream.Position;
+                    int size = reader.ReadInt32();
+                    long end = start + size;
 
-                    short @if = @by.ReadInt16();
-                    by.ReadInt16();
-                    ReadBool(by);
+                    short id = reader.ReadInt16();
+                    reader.ReadInt16();
+                    ReadBool(reader);
 
-                    by.ReadInt32();
-                    int @in = (int)(id - by.BaseStream.Position);
-                    string @is = ReadFixedString(by, @in);
-                    if (!@is.Contains(".aco"))
-                        context.Textures.Add(new NamedFile((int)@if, @is));
+                    reader.ReadInt32();
+                    int nameLength = (int)(end - reader.BaseStream.Position);
+                    string name = ReadFixedString(reader, nameLength);
+                    if (!name.Contains(".aco"))
+                        context.Textures.Add(new NamedFile((int)id, name));
                 }
             }
             finally
             {
-                @as.Close();
+                block.Close();
             }
             return true;
         }
@@ -766,581 +765,581 @@ namespace AcpImport
             if (context == null)
                 return false;
 
-            RecordBlock @as = GetBlock(RecordChunk);
-            if (@as == null)
+            RecordBlock block = GetBlock(RecordChunk);
+            if (block == null)
                 return false;
 
-            BinaryReader by = @as.OpenReader();
+            BinaryReader reader = block.OpenReader();
             try
             {
-                by.ReadInt32();
-                by.ReadInt32();
+                reader.ReadInt32();
+                reader.ReadInt32();
 
-                int @do = by.ReadInt32();
-                for (int dx = 0; dx < @do; dx++)
+                int count = reader.ReadInt32();
+                for (int index = 0; index < count; index++)
                 {
-                    long dy = by.BaseStream.Position;
+                    long start = reader.BaseStream.Position;
 
-                    int dz = @by.ReadInt32();
-                    by.ReadInt32();
-                    by.ReadInt32();
-                    int id = @by.ReadInt32();
-                    if (dy + dz + id > by.BaseStream.Length)
+                    int size = reader.ReadInt32();
+                    reader.ReadInt32();
+                    reader.ReadInt32();
+                    int tailLength = reader.ReadInt32();
+                    if (start + size + tailLength > reader.BaseStream.Length)
                     {
                         Logging.Log(this, string.Format("BaseStream exceeded! (-> {0})", MethodBase.GetCurrentMethod().Name), LoggingType.Error);
                         break;
                     }
 
-                    by.BaseStream.Position = dy + dz + id;
+                    reader.BaseStream.Position = start + size + tailLength;
                 }
             }
             finally
             {
-                @as.Close();
+                block.Close();
             }
 
             return true;
         }
-        internal bool ImportOpeningGroups(Document @as, int by)
+        internal bool ImportOpeningGroups(Document document, int storyIndex)
         {
-            if (@as == null)
+            if (document == null)
                 return false;
 
-            RecordBlock @do = GetBlock(0x30000u + (uint)(by * 0x10));
-            if (@do == null)
+            RecordBlock block = GetBlock(0x30000u + (uint)(storyIndex * 0x10));
+            if (block == null)
                 return true;
 
-            BinaryReader dx = @do.OpenReader();
+            BinaryReader reader = block.OpenReader();
             try
             {
-                dx.ReadInt32();
-                dx.ReadInt32();
-                dx.ReadInt32(); SkipBlock28(dx);
-                dx.BaseStream.Position += 13;
-                dx.ReadInt32();
-                int dy = dx.ReadInt32();
-                int dz = dx.ReadInt32();
-                dx.ReadSingle(); dx.ReadInt32(); dx.ReadInt32(); dx.BaseStream.Position += 4;
-                dx.BaseStream.Position += dz;
-                for (int id = 0; id < dy; id++)
-                    this.ReadOpeningGroup(dx, by, null);
+                reader.ReadInt32();
+                reader.ReadInt32();
+                reader.ReadInt32(); SkipBlock28(reader);
+                reader.BaseStream.Position += 13;
+                reader.ReadInt32();
+                int count = reader.ReadInt32();
+                int skipLength = reader.ReadInt32();
+                reader.ReadSingle(); reader.ReadInt32(); reader.ReadInt32(); reader.BaseStream.Position += 4;
+                reader.BaseStream.Position += skipLength;
+                for (int index = 0; index < count; index++)
+                    this.ReadOpeningGroup(reader, storyIndex, null);
             }
             finally
             {
-                @do.Close();
+                block.Close();
             }
             return true;
         }
-        internal bool ValidateRecords(Document @as)
+        internal bool ValidateRecords(Document document)
         {
-            if (@as == null)
+            if (document == null)
                 return false;
 
-            RecordBlock by = GetBlock(RecordChunk);
-            if (by == null)
+            RecordBlock block = GetBlock(RecordChunk);
+            if (block == null)
                 return false;
 
-            BinaryReader @do = by.OpenReader();
+            BinaryReader reader = block.OpenReader();
             try
             {
-                @do.BaseStream.Position = 0x8;
-                int dx = @do.ReadInt32();
-                for (int dy = 0; dy < dx; dy++)
+                reader.BaseStream.Position = 0x8;
+                int count = reader.ReadInt32();
+                for (int index = 0; index < count; index++)
                 {
-                    @do.BaseStream.Position += 8;
-                    @do.ReadInt32();
-                    int dz = @do.ReadInt32();
-                    @do.BaseStream.Position += dz;
+                    reader.BaseStream.Position += 8;
+                    reader.ReadInt32();
+                    int tailLength = reader.ReadInt32();
+                    reader.BaseStream.Position += tailLength;
                 }
             }
-            catch (Exception id)
+            catch (Exception ex)
             {
-                Logging.Log(this, id);
+                Logging.Log(this, ex);
                 return false;
             }
             finally
             {
-                by.Close();
+                block.Close();
             }
 
             return true;
         }
-        internal bool ImportRoomLabels(Document @as)
+        internal bool ImportRoomLabels(Document document)
         {
-            if (@as == null)
+            if (document == null)
                 return false;
 
-            RecordBlock by = GetBlock(RoomLabelChunk);
-            if (by == null)
+            RecordBlock block = GetBlock(RoomLabelChunk);
+            if (block == null)
                 return false;
 
-            BEnvironment @do = AECManager.GetEnvironment(@as);
-            if (@do == null)
+            BEnvironment environment = AECManager.GetEnvironment(document);
+            if (environment == null)
                 return false;
 
-            BinaryReader dx = by.OpenReader();
+            BinaryReader reader = block.OpenReader();
             try
             {
-                dx.BaseStream.Position = 0x8;
-                int dy = dx.ReadInt32();
-                for (int dz = 0; dz < dy; dz++)
+                reader.BaseStream.Position = 0x8;
+                int count = reader.ReadInt32();
+                for (int index = 0; index < count; index++)
                 {
-                    long id = dx.BaseStream.Position;
-                    int @if = dx.ReadInt32();
-                    dx.BaseStream.Position += 4;
-                    BFoil @in = context.GetStoryFoil(dx.ReadInt32());
-                    int @is = dx.ReadInt32();
-                    int on = dx.ReadInt32();
-                    if (@in == null)
+                    long start = reader.BaseStream.Position;
+                    int size = reader.ReadInt32();
+                    reader.BaseStream.Position += 4;
+                    BFoil foil = context.GetStoryFoil(reader.ReadInt32());
+                    int nameLength = reader.ReadInt32();
+                    int tailLength = reader.ReadInt32();
+                    if (foil == null)
                     {
-                        dx.BaseStream.Position = id + @if + @is + on;
+                        reader.BaseStream.Position = start + size + nameLength + tailLength;
                         continue;
                     }
 
-                    int or = dx.ReadInt32();
-                    BRoom ss = FindRoom(@in, or);
-                    RoomProperties st = ss != null ? ss.Props : null;
-                    if (ss == null || st == null)
+                    int roomId = reader.ReadInt32();
+                    BRoom room = FindRoom(foil, roomId);
+                    RoomProperties roomProperties = room != null ? room.Props : null;
+                    if (room == null || roomProperties == null)
                     {
-                        dx.BaseStream.Position = id + @if + @is + on;
+                        reader.BaseStream.Position = start + size + nameLength + tailLength;
                         continue;
                     }
-                    BRoomText su = ss.FindChildText();
-                    ChildTextProperties sv = su != null ? su.ChildTextProps : null;
-                    TextProperties sw = su != null ? su.TextProps : null;
-                    if (su == null || sv == null || sw == null)
+                    BRoomText roomText = room.FindChildText();
+                    ChildTextProperties childTextProperties = roomText != null ? roomText.ChildTextProps : null;
+                    TextProperties textProperties = roomText != null ? roomText.TextProps : null;
+                    if (roomText == null || childTextProperties == null || textProperties == null)
                     {
-                        dx.BaseStream.Position = id + @if + @is + on;
+                        reader.BaseStream.Position = start + size + nameLength + tailLength;
                         continue;
                     }
 
-                    @as.ViewManRemove(su, false);
+                    document.ViewManRemove(roomText, false);
 
-                    double sx;
-                    TextData sy = ReadTextDataWithAngle(dx, out sx);
-                    sw.Angle = sx;
-                    sw.TextData.CopyValuesFrom(sy);
-                    sw.CreateFontObject();
+                    double angle;
+                    TextData textData = ReadTextDataWithAngle(reader, out angle);
+                    textProperties.Angle = angle;
+                    textProperties.TextData.CopyValuesFrom(textData);
+                    textProperties.CreateFontObject();
 
-                    RoomLabelProperties sz = ss.LabelProps;
-                    if (sz != null)
-                        sz.RoomLabels = GetRoomLabelFlags(dx.ReadInt32());
+                    RoomLabelProperties labelProperties = room.LabelProps;
+                    if (labelProperties != null)
+                        labelProperties.RoomLabels = GetRoomLabelFlags(reader.ReadInt32());
                     else
-                        dx.BaseStream.Position += 4;
+                        reader.BaseStream.Position += 4;
 
-                    Vector2 ta = ReadVector2(dx);
-                    sv.AutoPlace = false;
-                    su.Transformation.MoveTo(new Vector2(Offset) + ta);
-                    dx.BaseStream.Position += 4;
-                    dx.BaseStream.Position += 4;
+                    Vector2 position = ReadVector2(reader);
+                    childTextProperties.AutoPlace = false;
+                    roomText.Transformation.MoveTo(new Vector2(Offset) + position);
+                    reader.BaseStream.Position += 4;
+                    reader.BaseStream.Position += 4;
 
-                    dx.BaseStream.Position = id + @if;
-                    st.ObjectName = ReadFixedString(dx, @is);
+                    reader.BaseStream.Position = start + size;
+                    roomProperties.ObjectName = ReadFixedString(reader, nameLength);
 
-                    dx.BaseStream.Position = id + @if + @is + on;
+                    reader.BaseStream.Position = start + size + nameLength + tailLength;
 
-                    su.FireAppliedData(null);
-                    @as.ViewManInsert(su, false);
+                    roomText.FireAppliedData(null);
+                    document.ViewManInsert(roomText, false);
                 }
             }
             finally
             {
-                by.Close();
+                block.Close();
             }
             return true;
         }
         Vector3 Offset { get; }
-        BaseOpening CreateWindow(Document @as, BinaryReader by, BStory @do, Vector3 dx)
+        BaseOpening CreateWindow(Document document, BinaryReader reader, BStory story, Vector3 position)
         {
-            if (@as == null || context == null || by == null || !by.BaseStream.CanRead)
+            if (document == null || context == null || reader == null || !reader.BaseStream.CanRead)
                 return null;
 
-            BEnvironment dy = AECManager.GetEnvironment(@as);
-            if (dy == null)
+            BEnvironment environment = AECManager.GetEnvironment(document);
+            if (environment == null)
                 return null;
 
-            BaseOpening dz = null;
-            int id = by.ReadInt32();
-            by.ReadInt32();
-            if (id == 0xFEBE)
+            BaseOpening opening = null;
+            int magic = reader.ReadInt32();
+            reader.ReadInt32();
+            if (magic == 0xFEBE)
             {
-                bool @if = ReadBool(by);
-                bool @in = ReadBool(by);
-                by.ReadUInt32();
-                if (@if)
+                bool hasObjectFile = ReadBool(reader);
+                bool isRoofWindow = ReadBool(reader);
+                reader.ReadUInt32();
+                if (hasObjectFile)
                 {
-                    if (@in)
+                    if (isRoofWindow)
                     {
-                        by.ReadInt32(); ReadBool(by); ReadBool(by); ReadBool(by); ReadBool(by);
-                        by.ReadSingle(); by.ReadSingle(); by.ReadSingle(); by.ReadSingle();
-                        float @is = by.ReadSingle(); float on = by.ReadSingle(); by.ReadSingle();
-                        int or = by.ReadInt32();
-                        string ss = ReadFixedString(by, or);
+                        reader.ReadInt32(); ReadBool(reader); ReadBool(reader); ReadBool(reader); ReadBool(reader);
+                        reader.ReadSingle(); reader.ReadSingle(); reader.ReadSingle(); reader.ReadSingle();
+                        float width = reader.ReadSingle(); float height = reader.ReadSingle(); reader.ReadSingle();
+                        int filePathLength = reader.ReadInt32();
+                        string filePath = ReadFixedString(reader, filePathLength);
 
-                        BasePropertiesCollList st = Brivelin.CyCore.Application.BaseProps.FindBasePropertiesList(typeof(BaseRoofWindow), 0);
-                        if (st == null)
+                        BasePropertiesCollList propertiesList = Brivelin.CyCore.Application.BaseProps.FindBasePropertiesList(typeof(BaseRoofWindow), 0);
+                        if (propertiesList == null)
                             return null;
 
-                        BaseRoofWindowProperties su = st.GetTypedObject(typeof(BaseRoofWindowProperties)) as BaseRoofWindowProperties;
-                        if (su == null)
+                        BaseRoofWindowProperties roofWindowProperties = propertiesList.GetTypedObject(typeof(BaseRoofWindowProperties)) as BaseRoofWindowProperties;
+                        if (roofWindowProperties == null)
                             return null;
 
-                        su.Width = Util.Round(@is);
-                        su.Height = Util.Round(on);
+                        roofWindowProperties.Width = Util.Round(width);
+                        roofWindowProperties.Height = Util.Round(height);
 
-                        string sv = Path.GetFileName(ss).ToLower();
-                        string sw = Path.Combine(LibraryFolder, sv.Replace(".aco", CygExtension));
-                        IFileTypeCategory sx = IOManager.IOCategories[AECCategoryType.BaseRoofWindow];
-                        if (PathListItem.IsRelativePath(sw) && sx != null)
-                            su.ObjectFile = sx.DefaultPaths.GetAbsolutePath(sw);
+                        string fileName = Path.GetFileName(filePath).ToLower();
+                        string objectFile = Path.Combine(LibraryFolder, fileName.Replace(".aco", CygExtension));
+                        IFileTypeCategory category = IOManager.IOCategories[AECCategoryType.BaseRoofWindow];
+                        if (PathListItem.IsRelativePath(objectFile) && category != null)
+                            roofWindowProperties.ObjectFile = category.DefaultPaths.GetAbsolutePath(objectFile);
                         else
-                            su.ObjectFile = sw;
+                            roofWindowProperties.ObjectFile = objectFile;
 
-                        Vector3 sy = null;
-                        BaseRoofCrease sz = null;
-                        BaseObjectCollList ta = dy.GetObjects(ObjectSearchScope.StoryAndViews, @do.Building, typeof(BaseRoofCrease), true);
-                        foreach (IBaseObject xi in ta)
+                        Vector3 normal = null;
+                        BaseRoofCrease crease = null;
+                        BaseObjectCollList creases = environment.GetObjects(ObjectSearchScope.StoryAndViews, story.Building, typeof(BaseRoofCrease), true);
+                        foreach (IBaseObject item in creases)
                         {
-                            BaseRoofCrease tb = xi as BaseRoofCrease;
-                            CyRoofCrease tc = tb.CreaseProperties.Data.CreaseReference as CyRoofCrease;
-                            if (tc != null && tc.Surfaces.Count > 0)
-                                foreach (Poly3 td in tc.Surfaces)
-                                    if (td.IsPointInside(dx, true, true))
+                            BaseRoofCrease candidate = item as BaseRoofCrease;
+                            CyRoofCrease creaseReference = candidate.CreaseProperties.Data.CreaseReference as CyRoofCrease;
+                            if (creaseReference != null && creaseReference.Surfaces.Count > 0)
+                                foreach (Poly3 surface in creaseReference.Surfaces)
+                                    if (surface.IsPointInside(position, true, true))
                                     {
-                                        Plane te = td.GetPolygonPlane();
-                                        sy = te.Normal.Inverted();
-                                        sz = tb;
+                                        Plane plane = surface.GetPolygonPlane();
+                                        normal = plane.Normal.Inverted();
+                                        crease = candidate;
                                         break;
                                     }
-                            if (sz != null)
+                            if (crease != null)
                                 break;
                         }
-                        if (sz == null)
+                        if (crease == null)
                             return null;
 
-                        @as.ViewManRemove(sz.ParentRoofShape, false);
-                        Transform3D tf = new Transform3D();
-                        tf.RotateZ(BaseOpening.GetNormalRotationZ(sy));
-                        tf.MoveTo(dx);
-                        BaseRoofWindow tg = new BaseRoofWindow(@as, sz.ParentRoofShape, tf, sy, st, false);
-                        sz.ParentRoofShape.AddChildElement(tg, false);
-                        @as.Insert(tg, @do.CurrentFoil, Document.UndoMode.WithoutUndo);
-                        @as.ViewManInsert(sz.ParentRoofShape, false);
-                        dz = tg;
+                        document.ViewManRemove(crease.ParentRoofShape, false);
+                        Transform3D transform = new Transform3D();
+                        transform.RotateZ(BaseOpening.GetNormalRotationZ(normal));
+                        transform.MoveTo(position);
+                        BaseRoofWindow roofWindow = new BaseRoofWindow(document, crease.ParentRoofShape, transform, normal, propertiesList, false);
+                        crease.ParentRoofShape.AddChildElement(roofWindow, false);
+                        document.Insert(roofWindow, story.CurrentFoil, Document.UndoMode.WithoutUndo);
+                        document.ViewManInsert(crease.ParentRoofShape, false);
+                        opening = roofWindow;
                     }
                     else
                     {
-                        BasePropertiesCollList th = Brivelin.CyCore.Application.BaseProps.FindBasePropertiesList(typeof(BaseWindow), 0);
-                        if (th == null)
+                        BasePropertiesCollList propertiesList = Brivelin.CyCore.Application.BaseProps.FindBasePropertiesList(typeof(BaseWindow), 0);
+                        if (propertiesList == null)
                             return null;
 
-                        BaseWindowProperties ti = th.GetTypedObject(typeof(BaseWindowProperties)) as BaseWindowProperties;
-                        SillProperties tj = th.GetTypedObject(typeof(SillProperties)) as SillProperties;
-                        if (ti == null || tj == null)
+                        BaseWindowProperties windowProperties = propertiesList.GetTypedObject(typeof(BaseWindowProperties)) as BaseWindowProperties;
+                        SillProperties sillProperties = propertiesList.GetTypedObject(typeof(SillProperties)) as SillProperties;
+                        if (windowProperties == null || sillProperties == null)
                             return null;
 
-                        bool tk = ReadBool(by);
-                        bool tl = ReadBool(by);
-                        bool tm = ReadBool(by);
-                        bool tn = ReadBool(by);
-                        tj.Inside.Type = tm ? SillType.None : SillType.Custom1;
-                        tj.Outside.Type = tn ? SillType.None : SillType.Custom1;
+                        bool flagA = ReadBool(reader);
+                        bool flagB = ReadBool(reader);
+                        bool noInsideSill = ReadBool(reader);
+                        bool noOutsideSill = ReadBool(reader);
+                        sillProperties.Inside.Type = noInsideSill ? SillType.None : SillType.Custom1;
+                        sillProperties.Outside.Type = noOutsideSill ? SillType.None : SillType.Custom1;
 
-                        ti.Width = Util.Round(by.ReadSingle());
-                        ti.Height = Util.Round(by.ReadSingle());
-                        ti.ParapetHeight = AddFloorHeight(@do, Util.Round(by.ReadSingle()));
-                        dx.z += ti.ParapetHeight + 0.5 * ti.Height;
+                        windowProperties.Width = Util.Round(reader.ReadSingle());
+                        windowProperties.Height = Util.Round(reader.ReadSingle());
+                        windowProperties.ParapetHeight = AddFloorHeight(story, Util.Round(reader.ReadSingle()));
+                        position.z += windowProperties.ParapetHeight + 0.5 * windowProperties.Height;
 
-                        int to = by.ReadInt32();
-                        string tp = ReadFixedString(by, to);
-                        string tq = Path.GetFileName(tp).ToLower();
-                        string tr = Path.Combine(LibraryFolder, tq.Replace(".aco", CygExtension));
-                        IFileTypeCategory ts = IOManager.IOCategories[AECCategoryType.BaseWindow];
-                        if (PathListItem.IsRelativePath(tr) && ts != null)
-                            ti.ObjectFile = ts.DefaultPaths.GetAbsolutePath(tr);
+                        int filePathLength = reader.ReadInt32();
+                        string filePath = ReadFixedString(reader, filePathLength);
+                        string fileName = Path.GetFileName(filePath).ToLower();
+                        string objectFile = Path.Combine(LibraryFolder, fileName.Replace(".aco", CygExtension));
+                        IFileTypeCategory category = IOManager.IOCategories[AECCategoryType.BaseWindow];
+                        if (PathListItem.IsRelativePath(objectFile) && category != null)
+                            windowProperties.ObjectFile = category.DefaultPaths.GetAbsolutePath(objectFile);
                         else
-                            ti.ObjectFile = tr;
+                            windowProperties.ObjectFile = objectFile;
 
-                        int tt = by.ReadInt32();
-                        by.BaseStream.Position += tt;
-                        int tu = by.ReadInt32();
-                        by.BaseStream.Position += tu;
+                        int firstSkipLength = reader.ReadInt32();
+                        reader.BaseStream.Position += firstSkipLength;
+                        int secondSkipLength = reader.ReadInt32();
+                        reader.BaseStream.Position += secondSkipLength;
 
-                        BaseWall tv = dy.GetObjectAtPos(ObjectSearchScope.StoryAndViews, @do.CurrentFoil, typeof(BaseWall), new Vector2(dx)) as BaseWall;
-                        if (tv == null)
+                        BaseWall wall = environment.GetObjectAtPos(ObjectSearchScope.StoryAndViews, story.CurrentFoil, typeof(BaseWall), new Vector2(position)) as BaseWall;
+                        if (wall == null)
                             return null;
 
-                        Vector3 tw = tv.WallSides[WallSideType.Side2].GetNormal();
-                        Vector3 tx = tv.CenterLine.PerpendicularPoint(dx);
-                        dx.x = tx.x;
-                        dx.y = tx.y;
+                        Vector3 normal = wall.WallSides[WallSideType.Side2].GetNormal();
+                        Vector3 foot = wall.CenterLine.PerpendicularPoint(position);
+                        position.x = foot.x;
+                        position.y = foot.y;
 
-                        Transform3D ty = new Transform3D();
-                        ty.RotateZ(BaseOpening.GetNormalRotationZ(tw));
-                        ty.MoveTo(dx);
+                        Transform3D transform = new Transform3D();
+                        transform.RotateZ(BaseOpening.GetNormalRotationZ(normal));
+                        transform.MoveTo(position);
 
-                        BaseWindow tz = new BaseWindow(@as, tv, ty, tw, th, false);
-                        WindowTag ua = new WindowTag();
-                        ua.PropertyIndex = 0;
-                        ua.FlagB = tl;
-                        ua.FlagA = tk;
-                        tz.Tag = new ObjectTagList(ua);
+                        BaseWindow window = new BaseWindow(document, wall, transform, normal, propertiesList, false);
+                        WindowTag tag = new WindowTag();
+                        tag.PropertyIndex = 0;
+                        tag.FlagB = flagB;
+                        tag.FlagA = flagA;
+                        window.Tag = new ObjectTagList(tag);
 
-                        tv.AddChildElement(tz, false);
+                        wall.AddChildElement(window, false);
 
-                        TextProperties ub = new TextProperties(typeof(BSillText), 0);
-                        ub.ReadDefaults(new CyDialogDefaultsEventArgs(ub, false));
-                        WindowRepresentationProperties uc = tz.WindowRepresentationProps;
-                        if (uc != null && uc.ShowSillText)
-                            new BSillText(@as, tz, null, ub);
+                        TextProperties textProperties = new TextProperties(typeof(BSillText), 0);
+                        textProperties.ReadDefaults(new CyDialogDefaultsEventArgs(textProperties, false));
+                        WindowRepresentationProperties representationProperties = window.WindowRepresentationProps;
+                        if (representationProperties != null && representationProperties.ShowSillText)
+                            new BSillText(document, window, null, textProperties);
 
-                        if (uc != null)
-                            uc.RepresentationType = OpeningRepresentationType.Detail;
+                        if (representationProperties != null)
+                            representationProperties.RepresentationType = OpeningRepresentationType.Detail;
 
-                        @as.Insert(tz, @do.CurrentFoil, Document.UndoMode.WithoutUndo);
-                        dz = tz;
+                        document.Insert(window, story.CurrentFoil, Document.UndoMode.WithoutUndo);
+                        opening = window;
                     }
                 }
                 else
                 {
-                    BasePropertiesCollList ud = Brivelin.CyCore.Application.BaseProps.FindBasePropertiesList(typeof(BaseWindowConstruction), 0);
-                    if (ud == null)
+                    BasePropertiesCollList propertiesList = Brivelin.CyCore.Application.BaseProps.FindBasePropertiesList(typeof(BaseWindowConstruction), 0);
+                    if (propertiesList == null)
                         return null;
 
-                    WindowConstructionProperties ue = ud.GetTypedObject(typeof(WindowConstructionProperties)) as WindowConstructionProperties;
-                    SillProperties uf = ud.GetTypedObject(typeof(SillProperties)) as SillProperties;
-                    if (ue == null || uf == null)
+                    WindowConstructionProperties constructionProperties = propertiesList.GetTypedObject(typeof(WindowConstructionProperties)) as WindowConstructionProperties;
+                    SillProperties sillProperties = propertiesList.GetTypedObject(typeof(SillProperties)) as SillProperties;
+                    if (constructionProperties == null || sillProperties == null)
                         return null;
 
-                    int ug = 0;
-                    new string(by.ReadChars(15));
-                    int uh = by.ReadInt32();
-                    by.BaseStream.Position += 4;
-                    switch (uh)
+                    int afmLength = 0;
+                    new string(reader.ReadChars(15));
+                    int windowType = reader.ReadInt32();
+                    reader.BaseStream.Position += 4;
+                    switch (windowType)
                     {
                         case 3:
                             {
-                                ue.Height = Util.Round(0.01 * by.ReadDouble(), 5);
-                                ue.Width = Util.Round(0.01 * by.ReadDouble(), 5);
-                                double ui = Util.Round(0.01 * by.ReadDouble(), 5);
-                                double uj = Util.Round(0.01 * by.ReadDouble(), 5);
-                                by.BaseStream.Position += 8;
-                                by.BaseStream.Position += 280;
+                                constructionProperties.Height = Util.Round(0.01 * reader.ReadDouble(), 5);
+                                constructionProperties.Width = Util.Round(0.01 * reader.ReadDouble(), 5);
+                                double archRiseTop = Util.Round(0.01 * reader.ReadDouble(), 5);
+                                double archRiseBottom = Util.Round(0.01 * reader.ReadDouble(), 5);
+                                reader.BaseStream.Position += 8;
+                                reader.BaseStream.Position += 280;
 
-                                if (ue.Height < MinWindowHeight)
-                                    ue.Height = MinWindowHeight;
+                                if (constructionProperties.Height < MinWindowHeight)
+                                    constructionProperties.Height = MinWindowHeight;
 
-                                this.SetupConstruction(ue.Construction, ue.Width, ue.Height, ui, uj);
+                                this.SetupConstruction(constructionProperties.Construction, constructionProperties.Width, constructionProperties.Height, archRiseTop, archRiseBottom);
                                 break;
                             }
                         case 5:
                             {
-                                double uk = Util.Round(0.01 * by.ReadDouble(), 5);
-                                double ul = Util.Round(0.01 * by.ReadDouble(), 5);
-                                ue.Height = Util.Max(uk, ul);
-                                ue.Width = Util.Round(0.01 * by.ReadDouble(), 5);
-                                double um = Util.Round(0.01 * by.ReadDouble(), 5);
-                                by.BaseStream.Position += 88;
-                                by.BaseStream.Position += 200;
+                                double firstHeight = Util.Round(0.01 * reader.ReadDouble(), 5);
+                                double secondHeight = Util.Round(0.01 * reader.ReadDouble(), 5);
+                                constructionProperties.Height = Util.Max(firstHeight, secondHeight);
+                                constructionProperties.Width = Util.Round(0.01 * reader.ReadDouble(), 5);
+                                double archRiseTop = Util.Round(0.01 * reader.ReadDouble(), 5);
+                                reader.BaseStream.Position += 88;
+                                reader.BaseStream.Position += 200;
 
-                                if (ue.Height < MinWindowHeight)
-                                    ue.Height = MinWindowHeight;
+                                if (constructionProperties.Height < MinWindowHeight)
+                                    constructionProperties.Height = MinWindowHeight;
 
-                                this.SetupConstruction(ue.Construction, ue.Width, ue.Height, um, 0);
+                                this.SetupConstruction(constructionProperties.Construction, constructionProperties.Width, constructionProperties.Height, archRiseTop, 0);
                                 break;
                             }
                         case 6:
                             {
-                                ue.Width = Util.Round(0.01 * by.ReadDouble(), 5);
-                                by.BaseStream.Position += 16;
-                                double un = Util.Round(0.01 * by.ReadDouble(), 5);
-                                by.BaseStream.Position += 32;
-                                int uo = by.ReadInt32();
-                                by.BaseStream.Position += 28;
-                                double up = Util.Round(0.01 * by.ReadDouble(), 5);
-                                by.BaseStream.Position += 16;
-                                by.BaseStream.Position += 8;
-                                double uq = Util.Round(0.01 * by.ReadDouble(), 5);
-                                by.BaseStream.Position += 24;
-                                int ur = by.ReadInt32();
-                                by.BaseStream.Position += 12;
-                                by.BaseStream.Position += 144;
+                                constructionProperties.Width = Util.Round(0.01 * reader.ReadDouble(), 5);
+                                reader.BaseStream.Position += 16;
+                                double firstExtraHeight = Util.Round(0.01 * reader.ReadDouble(), 5);
+                                reader.BaseStream.Position += 32;
+                                int useFirstExtraHeight = reader.ReadInt32();
+                                reader.BaseStream.Position += 28;
+                                double height = Util.Round(0.01 * reader.ReadDouble(), 5);
+                                reader.BaseStream.Position += 16;
+                                reader.BaseStream.Position += 8;
+                                double secondExtraHeight = Util.Round(0.01 * reader.ReadDouble(), 5);
+                                reader.BaseStream.Position += 24;
+                                int useSecondExtraHeight = reader.ReadInt32();
+                                reader.BaseStream.Position += 12;
+                                reader.BaseStream.Position += 144;
 
-                                ue.Height = up;
-                                if (uo != 0)
-                                    ue.Height += un;
-                                if (ur != 0)
-                                    ue.Height += uq;
-                                if (ue.Height < MinWindowHeight)
-                                    ue.Height = MinWindowHeight;
+                                constructionProperties.Height = height;
+                                if (useFirstExtraHeight != 0)
+                                    constructionProperties.Height += firstExtraHeight;
+                                if (useSecondExtraHeight != 0)
+                                    constructionProperties.Height += secondExtraHeight;
+                                if (constructionProperties.Height < MinWindowHeight)
+                                    constructionProperties.Height = MinWindowHeight;
 
-                                this.SetupConstruction(ue.Construction, ue.Width, ue.Height, 0, 0);
+                                this.SetupConstruction(constructionProperties.Construction, constructionProperties.Width, constructionProperties.Height, 0, 0);
                                 break;
                             }
                         case 10:
                             {
-                                by.BaseStream.Position += 4;
-                                ug = by.ReadInt32();
+                                reader.BaseStream.Position += 4;
+                                afmLength = reader.ReadInt32();
 
-                                ue.Height = Util.Round(0.01 * by.ReadDouble(), 5);
-                                ue.Width = Util.Round(0.01 * by.ReadDouble(), 5);
-                                by.BaseStream.Position += 16;
-                                by.BaseStream.Position += 280;
+                                constructionProperties.Height = Util.Round(0.01 * reader.ReadDouble(), 5);
+                                constructionProperties.Width = Util.Round(0.01 * reader.ReadDouble(), 5);
+                                reader.BaseStream.Position += 16;
+                                reader.BaseStream.Position += 280;
 
-                                if (ue.Height < MinWindowHeight)
-                                    ue.Height = MinWindowHeight;
+                                if (constructionProperties.Height < MinWindowHeight)
+                                    constructionProperties.Height = MinWindowHeight;
 
-                                this.SetupConstruction(ue.Construction, ue.Width, ue.Height, 0, 0);
+                                this.SetupConstruction(constructionProperties.Construction, constructionProperties.Width, constructionProperties.Height, 0, 0);
                                 break;
                             }
                     }
-                    by.BaseStream.Position += 8;
+                    reader.BaseStream.Position += 8;
 
-                    double us = Util.Round(0.01 * by.ReadDouble(), 5);
-                    ue.ParapetHeight = AddFloorHeight(@do, us);
-                    dx.z += ue.ParapetHeight + 0.5 * ue.Height;
+                    double parapetHeight = Util.Round(0.01 * reader.ReadDouble(), 5);
+                    constructionProperties.ParapetHeight = AddFloorHeight(story, parapetHeight);
+                    position.z += constructionProperties.ParapetHeight + 0.5 * constructionProperties.Height;
 
-                    by.BaseStream.Position += 80;
+                    reader.BaseStream.Position += 80;
 
-                    long ut = by.ReadInt32();
-                    uf.Inside.Type = (ut == 0) ? SillType.None : SillType.Custom1;
-                    uf.Outside.Type = (ut == 0) ? SillType.None : SillType.Custom1;
+                    long sillFlag = reader.ReadInt32();
+                    sillProperties.Inside.Type = (sillFlag == 0) ? SillType.None : SillType.Custom1;
+                    sillProperties.Outside.Type = (sillFlag == 0) ? SillType.None : SillType.Custom1;
 
-                    by.BaseStream.Position += 12;
+                    reader.BaseStream.Position += 12;
 
-                    int uu = by.ReadInt32();
-                    BaseOpeningProperties uv = ud.GetTypedObject(typeof(BaseOpeningProperties)) as BaseOpeningProperties;
-                    if (uv != null)
+                    int rabbetType = reader.ReadInt32();
+                    BaseOpeningProperties openingProperties = propertiesList.GetTypedObject(typeof(BaseOpeningProperties)) as BaseOpeningProperties;
+                    if (openingProperties != null)
                     {
-                        uv.RabbetType = RabbetType.None;
-                        if (uu == 1)
-                            uv.RabbetType = RabbetType.Left;
-                        else if (uu == 2)
-                            uv.RabbetType = RabbetType.Right;
+                        openingProperties.RabbetType = RabbetType.None;
+                        if (rabbetType == 1)
+                            openingProperties.RabbetType = RabbetType.Left;
+                        else if (rabbetType == 2)
+                            openingProperties.RabbetType = RabbetType.Right;
                     }
-                    by.BaseStream.Position += 12;
-                    if (uv != null)
+                    reader.BaseStream.Position += 12;
+                    if (openingProperties != null)
                     {
-                        uv.RabbetDepth = Util.Round(0.01 * by.ReadDouble(), 5);
-                        uv.RabbetLeft = Util.Round(0.01 * by.ReadDouble(), 5);
-                        uv.RabbetRight = Util.Round(0.01 * by.ReadDouble(), 5);
-                        uv.RabbetTop = Util.Round(0.01 * by.ReadDouble(), 5);
-                        uv.RabbetBottom = Util.Round(0.01 * by.ReadDouble(), 5);
+                        openingProperties.RabbetDepth = Util.Round(0.01 * reader.ReadDouble(), 5);
+                        openingProperties.RabbetLeft = Util.Round(0.01 * reader.ReadDouble(), 5);
+                        openingProperties.RabbetRight = Util.Round(0.01 * reader.ReadDouble(), 5);
+                        openingProperties.RabbetTop = Util.Round(0.01 * reader.ReadDouble(), 5);
+                        openingProperties.RabbetBottom = Util.Round(0.01 * reader.ReadDouble(), 5);
                     }
                     else
-                        by.BaseStream.Position += 40;
+                        reader.BaseStream.Position += 40;
 
-                    by.BaseStream.Position += 96;
-                    by.BaseStream.Position += 16;
-                    by.BaseStream.Position += 8;
-                    switch (uh)
+                    reader.BaseStream.Position += 96;
+                    reader.BaseStream.Position += 16;
+                    reader.BaseStream.Position += 8;
+                    switch (windowType)
                     {
                         case 3:
                         case 5:
                         case 6:
                             {
-                                ue.Construction.Frame.Profile.Depth = Util.Round(0.01 * by.ReadDouble(), 5);
-                                ue.Construction.Frame.Profile.Width = Util.Round(0.01 * by.ReadDouble(), 5);
+                                constructionProperties.Construction.Frame.Profile.Depth = Util.Round(0.01 * reader.ReadDouble(), 5);
+                                constructionProperties.Construction.Frame.Profile.Width = Util.Round(0.01 * reader.ReadDouble(), 5);
                                 break;
                             }
                         default:
                             {
-                                by.BaseStream.Position += 16;
+                                reader.BaseStream.Position += 16;
                                 break;
                             }
                     }
 
-                    double uw = Util.Round(0.01 * by.ReadDouble(), 5); // fDepthOffset
-                    double ux = Util.Round(0.01 * by.ReadDouble(), 5); // fOverlap
+                    double depthOffset = Util.Round(0.01 * reader.ReadDouble(), 5); // fDepthOffset
+                    double overlap = Util.Round(0.01 * reader.ReadDouble(), 5); // fOverlap
 
-                    foreach (Casement uy in ue.Construction.Casements)
+                    foreach (Casement casement in constructionProperties.Construction.Casements)
                     {
-                        if (uh == 3)
+                        if (windowType == 3)
                         {
-                            uy.Profile.Depth = 0.04;
-                            uy.Profile.Width = 0.06;
-                            uy.DepthOffset = uw;
-                            uy.Overlap = ux;
+                            casement.Profile.Depth = 0.04;
+                            casement.Profile.Width = 0.06;
+                            casement.DepthOffset = depthOffset;
+                            casement.Overlap = overlap;
                         }
-                        else if (uh == 5 || uh == 6)
-                            uy.CreateFrame = false;
+                        else if (windowType == 5 || windowType == 6)
+                            casement.CreateFrame = false;
                     }
 
-                    by.BaseStream.Position += 8;
-                    by.BaseStream.Position += 8;
-                    by.BaseStream.Position += 112;
+                    reader.BaseStream.Position += 8;
+                    reader.BaseStream.Position += 8;
+                    reader.BaseStream.Position += 112;
 
-                    uf.Inside.Angle = Math.PI / 2;
-                    uf.Inside.BottomUsesAngle = false;
-                    uf.Inside.ExtendDepth = 0.05;
-                    uf.Inside.ExtendLeft = 0;
-                    uf.Inside.ExtendRight = 0;
-                    uf.Inside.Thickness = 0.03;
+                    sillProperties.Inside.Angle = Math.PI / 2;
+                    sillProperties.Inside.BottomUsesAngle = false;
+                    sillProperties.Inside.ExtendDepth = 0.05;
+                    sillProperties.Inside.ExtendLeft = 0;
+                    sillProperties.Inside.ExtendRight = 0;
+                    sillProperties.Inside.Thickness = 0.03;
 
-                    uf.Outside.Angle = Math.PI / 2;
-                    uf.Outside.BottomUsesAngle = false;
-                    uf.Outside.ExtendDepth = 0.05;
-                    uf.Outside.ExtendLeft = 0;
-                    uf.Outside.ExtendRight = 0;
-                    uf.Outside.Thickness = 0.03;
+                    sillProperties.Outside.Angle = Math.PI / 2;
+                    sillProperties.Outside.BottomUsesAngle = false;
+                    sillProperties.Outside.ExtendDepth = 0.05;
+                    sillProperties.Outside.ExtendLeft = 0;
+                    sillProperties.Outside.ExtendRight = 0;
+                    sillProperties.Outside.Thickness = 0.03;
 
-                    by.BaseStream.Position += 40;
+                    reader.BaseStream.Position += 40;
 
-                    if (uh == 10 && ug > 0)
+                    if (windowType == 10 && afmLength > 0)
                     {
-                        by.BaseStream.Position += 136;
+                        reader.BaseStream.Position += 136;
 
-                        IConstructionLoader uz = IOManager.FindLoaderByExtension(".x.afm") as IConstructionLoader;
-                        if (uz != null)
+                        IConstructionLoader loader = IOManager.FindLoaderByExtension(".x.afm") as IConstructionLoader;
+                        if (loader != null)
                         {
-                            string va = ReadString(by, ug);
-                            string[] vb = va.Split(new char[] { '#' });
+                            string afmText = ReadString(reader, afmLength);
+                            string[] afmLines = afmText.Split(new char[] { '#' });
 
-                            string vc = Path.GetTempFileName();
-                            File.WriteAllLines(vc, vb);
+                            string tempFile = Path.GetTempFileName();
+                            File.WriteAllLines(tempFile, afmLines);
 
-                            Construction vd = uz.Load(vc);
-                            File.Delete(vc);
-                            if (vd != null)
-                                ue.Construction.CopyValuesFrom(vd);
+                            Construction construction = loader.Load(tempFile);
+                            File.Delete(tempFile);
+                            if (construction != null)
+                                constructionProperties.Construction.CopyValuesFrom(construction);
                         }
                         else
                             context.AddWarningUnique(ResourceHelper.GetString("strWarningNoAfmImport"), true);
                     }
 
-                    BaseWall ve = dy.GetObjectAtPos(ObjectSearchScope.StoryAndViews, @do.CurrentFoil, typeof(BaseWall), new Vector2(dx)) as BaseWall;
-                    if (ve == null)
+                    BaseWall wall = environment.GetObjectAtPos(ObjectSearchScope.StoryAndViews, story.CurrentFoil, typeof(BaseWall), new Vector2(position)) as BaseWall;
+                    if (wall == null)
                         return null;
 
-                    Vector3 vf = ve.WallSides[WallSideType.Side2].GetNormal();
-                    Vector3 vg = ve.CenterLine.PerpendicularPoint(dx);
-                    dx.x = vg.x;
-                    dx.y = vg.y;
+                    Vector3 normal = wall.WallSides[WallSideType.Side2].GetNormal();
+                    Vector3 foot = wall.CenterLine.PerpendicularPoint(position);
+                    position.x = foot.x;
+                    position.y = foot.y;
 
-                    Transform3D vh = new Transform3D();
-                    vh.RotateZ(BaseOpening.GetNormalRotationZ(vf));
-                    vh.MoveTo(dx);
+                    Transform3D transform = new Transform3D();
+                    transform.RotateZ(BaseOpening.GetNormalRotationZ(normal));
+                    transform.MoveTo(position);
 
-                    BaseWindowConstruction vi = new BaseWindowConstruction(@as, ve, vh, vf, ud, false);
-                    WindowTag vj = new WindowTag();
-                    vj.PropertyIndex = 0;
-                    vi.Tag = new ObjectTagList(vj);
-                    ve.AddChildElement(vi, false);
+                    BaseWindowConstruction window = new BaseWindowConstruction(document, wall, transform, normal, propertiesList, false);
+                    WindowTag tag = new WindowTag();
+                    tag.PropertyIndex = 0;
+                    window.Tag = new ObjectTagList(tag);
+                    wall.AddChildElement(window, false);
 
-                    TextProperties vk = new TextProperties(typeof(BSillText), 0);
-                    vk.ReadDefaults(new CyDialogDefaultsEventArgs(vk, false));
-                    WindowRepresentationProperties vl = vi.WindowRepresentationProps;
-                    if (vl != null && vl.ShowSillText)
-                        new BSillText(@as, vi, null, vk);
+                    TextProperties textProperties = new TextProperties(typeof(BSillText), 0);
+                    textProperties.ReadDefaults(new CyDialogDefaultsEventArgs(textProperties, false));
+                    WindowRepresentationProperties representationProperties = window.WindowRepresentationProps;
+                    if (representationProperties != null && representationProperties.ShowSillText)
+                        new BSillText(document, window, null, textProperties);
 
-                    if (vl != null)
-                        vl.RepresentationType = OpeningRepresentationType.Detail;
+                    if (representationProperties != null)
+                        representationProperties.RepresentationType = OpeningRepresentationType.Detail;
 
-                    @as.Insert(vi, @do.CurrentFoil, Document.UndoMode.WithoutUndo);
-                    dz = vi;
+                    document.Insert(window, story.CurrentFoil, Document.UndoMode.WithoutUndo);
+                    opening = window;
                 }
             }
-            return dz;
+            return opening;
         }
         void SetStairInput(BaseStairProperties @as, int by, Vector2 @do, Vector2 dx, Vector2 dy, double dz)
         {
