@@ -608,14 +608,14 @@ namespace AcpImport {
 			long pos = sr.BaseStream.Position;
 
 			// The record starts with an Int32 size and an Int32 that is read but never used; only
-			// sizes listed under chunk id 1 in ChunkRecordSizes (currently 20) are accepted.
+			// sizes listed under id_REC_1 in ChunkRecordSizes (currently 20) are accepted.
 			int recSize = sr.ReadInt32();
 			int dummy = sr.ReadInt32();
-			if(!AcpChunkFile.IsValidRecordSize(recSize, 1)) {
+			if(!AcpChunkFile.IsValidRecordSize(recSize, id_REC_1)) {
 				// On a bad size, probe forward one byte at a time from the record start, up to 64
 				// offsets, for an Int32 matching a listed size. The reader is then just past that
 				// size, so the second Int32 is read again to realign with the colour field.
-				recSize = AcpChunkFile.SearchValidRecordSize(sr, pos, 1);
+				recSize = AcpChunkFile.SearchValidRecordSize(sr, pos, id_REC_1);
 				if(recSize < 0)
 					return null;
 				dummy = sr.ReadInt32();
@@ -891,9 +891,9 @@ namespace AcpImport {
 
 			// Record id 1
 			listRecordLengths = new List<int>(1);
-			// Key 1U is used by ReadPoly and has no named chunk constant of its own.
+			// Used by ReadPoly, whose records have no chunk constant of their own.
 			listRecordLengths.Add(20);
-			dict.Add(1U, listRecordLengths);
+			dict.Add(id_REC_1, listRecordLengths);
 			// CHUNK_FULLHATCH
 			listRecordLengths = new List<int>(2);
 			listRecordLengths.Add(20);

@@ -546,7 +546,7 @@ namespace AcpImport
             if (document == null || context == null)
                 return false;
 
-            RecordBlock block = GetBlock(0x60000u + (uint)(storyIndex * 0x10));
+            RecordBlock block = GetBlock(id_REC_60000 + (uint)(storyIndex * 0x10));
             if (block == null)
                 return true;
 
@@ -750,8 +750,8 @@ namespace AcpImport
                     reader.ReadInt32();
                     int nameLength = (int)(end - reader.BaseStream.Position);
                     string name = ReadFixedString(reader, nameLength);
-                    if (!name.Contains(".aco"))
-                        context.Textures.Add(new NamedFile((int)id, name));
+                    if (!name.Contains(AcoExtension))
+                        context.Textures.Add(new NamedFile(id, name));
                 }
             }
             finally
@@ -805,7 +805,7 @@ namespace AcpImport
             if (document == null)
                 return false;
 
-            RecordBlock block = GetBlock(0x30000u + (uint)(storyIndex * 0x10));
+            RecordBlock block = GetBlock(id_REC_30000 + (uint)(storyIndex * 0x10));
             if (block == null)
                 return true;
 
@@ -988,7 +988,7 @@ namespace AcpImport
                         roofWindowProperties.Height = Util.Round(height);
 
                         string fileName = Path.GetFileName(filePath).ToLower();
-                        string objectFile = Path.Combine(LibraryFolder, fileName.Replace(".aco", CygExtension));
+                        string objectFile = Path.Combine(LibraryFolder, fileName.Replace(AcoExtension, CygExtension));
                         IFileTypeCategory category = IOManager.IOCategories[AECCategoryType.BaseRoofWindow];
                         if (PathListItem.IsRelativePath(objectFile) && category != null)
                             roofWindowProperties.ObjectFile = category.DefaultPaths.GetAbsolutePath(objectFile);
@@ -1053,7 +1053,7 @@ namespace AcpImport
                         int filePathLength = reader.ReadInt32();
                         string filePath = ReadFixedString(reader, filePathLength);
                         string fileName = Path.GetFileName(filePath).ToLower();
-                        string objectFile = Path.Combine(LibraryFolder, fileName.Replace(".aco", CygExtension));
+                        string objectFile = Path.Combine(LibraryFolder, fileName.Replace(AcoExtension, CygExtension));
                         IFileTypeCategory category = IOManager.IOCategories[AECCategoryType.BaseWindow];
                         if (PathListItem.IsRelativePath(objectFile) && category != null)
                             windowProperties.ObjectFile = category.DefaultPaths.GetAbsolutePath(objectFile);
