@@ -354,9 +354,9 @@ namespace AcpImport
                     int trailingLength = reader.ReadInt32();
                     ReadBool(reader);
                     int stairType = reader.ReadInt32();
-                    Vector2 pointA = ReadVector2(reader);
-                    Vector2 pointB = ReadVector2(reader);
-                    Vector2 pointC = ReadVector2(reader);
+                    Vector2 firstPoint = ReadVector2(reader);
+                    Vector2 secondPoint = ReadVector2(reader);
+                    Vector2 thirdPoint = ReadVector2(reader);
                     reader.BaseStream.Position += 5;
                     int extraLength = reader.ReadInt32();
                     if (stairType < 0 || stairType == 12 || stairType == 13 || stairType > 15)
@@ -396,7 +396,7 @@ namespace AcpImport
                     defaultProperties.Materials.InstantiateVisuMaterials(true);
 
                     BaseStairProperties stairProperties = defaultProperties.Clone() as BaseStairProperties;
-                    this.SetStairInput(stairProperties, stairType, pointA, pointB, pointC, story.CurrentFoil.WorkingPlane.PlanePoint.z);
+                    this.SetStairInput(stairProperties, stairType, firstPoint, secondPoint, thirdPoint, story.CurrentFoil.WorkingPlane.PlanePoint.z);
                     ReadStairProperties(stairProperties, stairType, reader);
 
                     if (stairProperties.StairType == eStairType.ByRiserAndTreadCount || stairProperties.StairType == eStairType.ByHeightAndGoing)
